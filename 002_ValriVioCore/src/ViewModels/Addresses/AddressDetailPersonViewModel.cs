@@ -1,0 +1,51 @@
+using System;
+using System.Drawing;
+using MvvmCross;
+using ValriVio.Core.Adapters;
+using ValriVio.Core.Helpers;
+using ValriVio.Core.Models.API.Addresses;
+
+namespace ValriVio.Core.ViewModels.Addresses
+{
+	[Preserve(AllMembers = true)]
+	public class AddressDetailPersonViewModel : ViewModelBase<AddressBezugspersonModel>
+	{
+		#region Properties
+		public AddressBezugspersonModel Model { get; private set; }
+
+		public string Name { get; private set; }
+		public string Address { get; private set; }
+
+		public string FirstLetter { get; private set; }
+		public Color InitialsBackgroundColor { get; private set; }
+		public Color InitialsColor { get; private set; }
+		#endregion Properties
+
+		public AddressDetailPersonViewModel(
+			ILocaleAdapter localeAdapter,
+			IDeviceInfoAdapter deviceInfoAdapter
+		)
+			: base(
+				localeAdapter,
+				deviceInfoAdapter
+			)
+		{
+		}
+
+		/// <summary>
+		/// A null parameter throws. The badge colour comes from the displayed name, so the same
+		/// name always gets the same colour, and the text colour is derived to contrast with it.
+		/// </summary>
+		public override void Prepare(AddressBezugspersonModel parameter)
+		{
+			Model = parameter ?? throw new ArgumentNullException(nameof(parameter));
+
+			Name = parameter.GetName();
+			Address = parameter.GetAddress();
+
+			FirstLetter = parameter.GetCharacterGroup().ToString();
+			InitialsBackgroundColor = parameter.GetDisplayedName().GetUniqueColor();
+			InitialsColor = InitialsBackgroundColor.GetContrastColor();
+		}
+	}
+}
