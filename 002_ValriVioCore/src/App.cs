@@ -9,8 +9,6 @@ using MvvmCross.ViewModels;
 using ValriVio.Core.Adapters;
 using ValriVio.Core.Helpers;
 using ValriVio.Core.Localization;
-using ValriVio.Core.Models.Addresses.Documents;
-using ValriVio.Core.Models.Addresses.Projects;
 using ValriVio.Core.Models.Repositories.Projects;
 using ValriVio.Core.Services.Addresses;
 using ValriVio.Core.Services.Addresses.Cache;

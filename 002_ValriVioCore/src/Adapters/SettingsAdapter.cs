@@ -279,7 +279,7 @@ namespace ValriVio.Core.Adapters
             {
                 var postfix = "." + SeldenorDomain;
                 var key = LastOpenedProjectKey + postfix;
-                var result = Settings.Get<string?>(key, null);
+                var result = Settings.Get(key, (string)null);
                 return result;
             }
             set

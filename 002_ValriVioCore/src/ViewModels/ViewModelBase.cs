@@ -6,7 +6,6 @@ using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using ValriVio.Core.Adapters;
 using ValriVio.Core.Helpers;
-using ValriVio.Core.Helpers.StringConversion;
 using ValriVio.Core.Localization;
 using ValriVio.Core.Models.Device;
 using ValriVio.Core.Services.UserAuth;

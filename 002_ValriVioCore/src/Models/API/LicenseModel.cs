@@ -16,6 +16,13 @@ namespace ValriVio.Core.Models.API
         public bool IsContactsAllowed { get; }
         public bool IsDocumentsAllowed { get; }
 
+        public LicenseModel(bool isValid, bool isContactsAllowed, bool isDocumentsAllowed)
+        {
+            IsValid = isValid;
+            IsContactsAllowed = isContactsAllowed;
+            IsDocumentsAllowed = isDocumentsAllowed;
+        }
+
         /// <summary>
         /// Combines all three flags in the same order Equals compares them, so equal values always
         /// give equal hashes.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using MvvmCross;
+using ValriVio.Core.Models.API.Addresses;
 
 namespace ValriVio.Core.Models.API
 {

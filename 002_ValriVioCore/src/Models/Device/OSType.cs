@@ -11,5 +11,9 @@ namespace ValriVio.Core.Models.Device
         iOS = 0,
 
         Android = 1,
+
+        Windows = 2,
+
+        Unknown = -1,
     }
 }

@@ -66,7 +66,7 @@ namespace ValriVio.Core.Models.Documents
 			}
 
 			Sender = message.Sender?.Raw;
-			SentOn = message.SentOn;
+			SentOn = message.SentOn?.LocalDateTime;
 			Recipients = message.GetEmailRecipients(RecipientType.To, false, false);
 			RecipientsCc = message.GetEmailRecipients(RecipientType.Cc, false, false);
 			Subject = message.Subject;

@@ -5,6 +5,14 @@ using MvvmCross;
 
 namespace ValriVio.Core.Models.Repositories
 {
+    /// <summary>
+    /// Common base of the synchronous and asynchronous repositories.
+    /// </summary>
+    [Preserve(AllMembers = true)]
+    public interface IRepository
+    {
+    }
+
     [Preserve(AllMembers = true)]
     public interface IRepository<TEntity> : IRepository where TEntity : class
     {

@@ -12,5 +12,10 @@ namespace ValriVio.Core.Models.Storage
         Modified,
         Deleted,
         Unmodified,
+        /// <summary>
+        /// Last, so the numbers stored in the STATUS column keep their meaning (Created 0 to
+        /// Unmodified 3).
+        /// </summary>
+        Unspecified,
     }
 }

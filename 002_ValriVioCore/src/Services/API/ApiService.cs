@@ -46,7 +46,7 @@ namespace ValriVio.Core.Services.API
         public Task<LicenseResponseModel> GetLicenseInfoAsync(string kundenNr, Guid userGuid)
         {
             // Get URI
-            string uri = _uriBuilder.UriForLicenseInfo(kundenNr, userGuid, withSeldenorVersionAndOptions: true);
+            string uri = _uriBuilder.UriForLicenseInfo(kundenNr, userGuid, licenseFilter: true);
 
             // Execute request
             return _httpClientService.PerformGetAsync<LicenseResponseModel>(new Uri(uri), throwOnUnsuccessfulStatusCode: true);

@@ -61,7 +61,7 @@ namespace ValriVio.Core.Services.Documents
                     MemoryStream memoryStream = new MemoryStream();
 
                     /// Create a new document archive in memory
-                    using (WordprocessingDocument document = WordprocessingDocument.Create(memoryStream, WordprocessingDocumentType.Document, isEditable: true))
+                    using (WordprocessingDocument document = WordprocessingDocument.Create(memoryStream, WordprocessingDocumentType.Document, autoSave: true))
                     {
                         /// Set some properties on the package
                         var properties = document.Package.PackageProperties;

@@ -11,6 +11,7 @@ using MsgReader.Outlook;
 using ValriVio.Core.Adapters;
 using ValriVio.Core.Models.API;
 using ValriVio.Core.Models.Documents;
+using OsType = ValriVio.Core.Models.Device.OSType;
 
 using Microsoft.Extensions.Logging;
 
@@ -174,7 +175,7 @@ namespace ValriVio.Core.Services.Documents
                 {
                     // The message must stay open until the model is built, because the model and
                     // attachments are created from it.
-                    using (var message = new Storage.Message(msgPath, FileAccess.Read))
+                    using (var message = new MsgReader.Outlook.Storage.Message(msgPath, FileAccess.Read))
                     {
                         ///Scafolding the email folders
                         string htmlBodyFilePath = null;

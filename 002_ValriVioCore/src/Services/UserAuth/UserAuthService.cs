@@ -70,7 +70,7 @@ namespace ValriVio.Core.Services.UserAuth
         /// pick, and saving. Settings are saved and the event raised only after every check passes.
         /// Exceptions are caught and returned as the message.
         /// </summary>
-        public async Task<(bool success, string message)> LogInAsync(string login, string password, bool permanentLogin, Func<IEnumerable<string>, Task<string>> pickerFunc)
+        public async Task<(bool result, string message)> LogInAsync(string login, string password, bool permanentLogin, Func<IEnumerable<string>, Task<string>> pickerFunc)
         {
             _log.LogDebug("Logging in as " + login + "...");
 
@@ -153,7 +153,7 @@ namespace ValriVio.Core.Services.UserAuth
             }
         }
 
-        public async Task<(bool success, string message)> ResetPasswordAsync(string email)
+        public async Task<(bool result, string message)> ResetPasswordAsync(string email)
         {
             _log.LogDebug("Resetting password for {0}", email);
 
@@ -182,7 +182,7 @@ namespace ValriVio.Core.Services.UserAuth
             }
         }
 
-        public async Task<(string result, string error)> UpdateDomainAsync(Func<IEnumerable<string>, Task<string>> pickerFunc)
+        public async Task<(string newDomain, string responseMessage)> UpdateDomainAsync(Func<IEnumerable<string>, Task<string>> pickerFunc)
         {
             var domains = _settingsAdapter.Domains;
             // An empty or null pick means the user cancelled, and nothing changes.

@@ -14,6 +14,8 @@ namespace ValriVio.Core.ViewModels.Addresses
         Email,
         Website,
         Address,
-        Other
+        Other,
+        Location,
+        GeoCoordinates
     }
 }

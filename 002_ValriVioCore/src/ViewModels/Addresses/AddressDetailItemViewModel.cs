@@ -7,7 +7,7 @@ using MvvmCross.Navigation;
 using ValriVio.Core.Adapters;
 using ValriVio.Core.Models.Base;
 using ValriVio.Core.Models.Documents;
-using ValriVio.Core.Resources;
+using ValriVio.Core.Localization;
 
 namespace ValriVio.Core.ViewModels.Addresses
 {
@@ -79,7 +79,7 @@ namespace ValriVio.Core.ViewModels.Addresses
 				// Copies ActionValue rather than Value, so the clipboard and the toast show the
 				// same text the action would use.
 				clipboardAdapter.CopyToClipboard(ActionValue);
-				Dialogs.Toast(string.Format(Resources[nameof(ApplicationRes.AddressesPageToastCopiedToClipboard)], ActionValue));
+				Dialogs.Toast(string.Format(Resources[nameof(AppStrings.AddressesPageToastCopiedToClipboard)], ActionValue));
 			});
 		}
 
@@ -135,7 +135,7 @@ namespace ValriVio.Core.ViewModels.Addresses
 		{
 			try
 			{
-				_ = _sharingAdapter.ShareEmail(new SharingDataModel(recipients: ActionValue));
+				_ = _sharingAdapter.ShareEmail(new SharingDataModel(ActionValue, null, null, null, null));
 			}
 			catch (Exception e)
 			{

@@ -3,7 +3,6 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using ValriVio.Core.Adapters;
-using ValriVio.Core.Constants;
 using ValriVio.Core.Extensions;
 using ValriVio.Core.Helpers;
 using ValriVio.Core.Localization;

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Input;
 using ValriVio.Core.ViewModels.Addresses.Documents;
@@ -13,7 +14,7 @@ namespace ValriVio.Core.ViewModels.Addresses
     /// </summary>
     [Preserve(AllMembers = true)]
     public interface IDetailsHeaderViewModel
-        : IMvxViewModel
+        : IMvxViewModel, INotifyPropertyChanged
     {
         public string Title { get; }
         public string FirstLetter { get; }

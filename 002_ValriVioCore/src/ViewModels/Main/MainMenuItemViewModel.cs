@@ -2,6 +2,7 @@ using ValriVio.Core.Adapters;
 using ValriVio.Core.Models;
 using MvvmCross;
 using MvvmCross.ViewModels;
+using AppOSType = ValriVio.Core.Models.Device.OSType;
 
 namespace ValriVio.Core.ViewModels.Main
 {

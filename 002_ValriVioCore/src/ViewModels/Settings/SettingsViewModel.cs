@@ -136,7 +136,7 @@ namespace ValriVio.Core.ViewModels.Settings
                     cancel: Resources["SettingsPageButtonCancel"],
                     destructive: null,
                     cancelToken: null,
-                    items: domains.ToArray());
+                    buttons: domains.ToArray());
 
                 // Maps the cancel button text to null, which tells the service that nothing was
                 // chosen.
@@ -170,7 +170,7 @@ namespace ValriVio.Core.ViewModels.Settings
                 cancel: Resources["SettingsPageButtonCancel"],
                 destructive: null,
                 cancelToken: null,
-                items: intervals.Select(i => i.ToString(@"h\:mm")).ToArray());
+                buttons: intervals.Select(i => i.ToString(@"h\:mm")).ToArray());
 
             var isCanceled = result == Resources["SettingsPageButtonCancel"];
 

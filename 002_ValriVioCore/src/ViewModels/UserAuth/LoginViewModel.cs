@@ -4,7 +4,6 @@ using ValriVio.Core.Adapters.Zoho;
 using ValriVio.Core.Helpers;
 using ValriVio.Core.Models.API.Credentials;
 using ValriVio.Core.Services.UserAuth;
-using ValriVio.Core.ViewModels.Addresses.Map;
 using ValriVio.Core.ViewModels.Main;
 using ValriVio.Core.ViewModels.Zoho;
 using Microsoft.Extensions.Logging;

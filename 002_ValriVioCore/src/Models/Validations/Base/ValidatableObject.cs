@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using MvvmCross;
-using ValriVio.Core.Models.Validations.Interfaces;
 using MvvmCross.ViewModels;
 
 namespace ValriVio.Core.Models.Validations.Base

@@ -242,7 +242,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
                     
             if (data == null) return null;
     
-            return _viewModelLoader.LoadViewModel(new MvxViewModelRequest<AddressDocumentViewModel>(), data, null, null);
+            return (AddressDocumentViewModel)_viewModelLoader.LoadViewModel(new MvxViewModelRequest<AddressDocumentViewModel>(), data, null, null);
         }
 
         /// <summary>
@@ -494,7 +494,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
             try
             {
                 return Task.FromResult(new ApiClientResponse<AddressDocumentViewModel, string>(
-                    _viewModelLoader.LoadViewModel(new MvxViewModelRequest<AddressDocumentViewModel>(),
+                    (AddressDocumentViewModel)_viewModelLoader.LoadViewModel(new MvxViewModelRequest<AddressDocumentViewModel>(),
                     AddressDocumentViewModel.InData.Directory(new AddressDocumentModel
                     {
                         DisplayName = newDisplayName,
@@ -528,7 +528,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
                         // gets null data.
                         if (saved == null) return null;
                         var offlineItem = await _storageService.GetOfflineDocumentAsync(saved.Path);
-                        return _viewModelLoader.LoadViewModel(new MvxViewModelRequest<AddressDocumentViewModel>(), 
+                        return (AddressDocumentViewModel)_viewModelLoader.LoadViewModel(new MvxViewModelRequest<AddressDocumentViewModel>(), 
                             AddressDocumentViewModel.InData.OfflineModifiedFile(saved, offlineItem), null, null);
                     }
                     catch (Exception ex)
@@ -692,7 +692,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
                     // for the upload, so it must allow more than one read.
                     var uploadModel = await _storageService.WriteDocumentContentAsync(remotePath, documentModel, cancellationToken);
                     
-                    return new ApiClientResponse<AddressDocumentViewModel, string>(_viewModelLoader.LoadViewModel(new MvxViewModelRequest<AddressDocumentViewModel>(),
+                    return new ApiClientResponse<AddressDocumentViewModel, string>((AddressDocumentViewModel)_viewModelLoader.LoadViewModel(new MvxViewModelRequest<AddressDocumentViewModel>(),
                         AddressDocumentViewModel.InData.OnlineFile(uploadModel), null, null));    
                 }
             }

@@ -32,8 +32,9 @@ namespace ValriVio.Core.Services.Addresses.Documents
 	public static class SeldenorPath
 	{
 		public const char Separator = '\\';
+		public const char DIRECTORY_SEPARATOR = Separator;
 
-		public static string GetDoubleBackslashString(string self)
+		public static string GetDoubleBackslashString(this string self)
 		{
 			// Every single backslash becomes two, e.g. "a\b" gives "a\\b".
 			return self.Replace(@"\", @"\\");

@@ -1,9 +1,7 @@
 using ValriVio.Core.Models.API;
-using ValriVio.Core.Models.API.Addresses.Addresses;
 using ValriVio.Core.Models.API.Addresses.Projects;
 using ValriVio.Core.Models.API.Addresses.Queries;
 using ValriVio.Core.Models.Storage;
-using ValriVio.Core.Services.Addresses.Addresses;
 using ValriVio.Core.ViewModels.Addresses.Projects;
 using MvvmCross;
 using MvvmCross.Plugin;

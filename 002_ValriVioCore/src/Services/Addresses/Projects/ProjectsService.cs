@@ -1,4 +1,3 @@
-using Essential.Messager;
 using Microsoft.Extensions.Logging;
 using MvvmCross.ViewModels;
 using ValriVio.Core.Adapters;
@@ -9,12 +8,9 @@ using ValriVio.Core.Models.API.Addresses.Projects;
 using ValriVio.Core.Models.API.Addresses.Queries;
 using ValriVio.Core.Models.Repositories.Projects;
 using ValriVio.Core.Models.Storage;
-using ValriVio.Core.Properties;
 using ValriVio.Core.Services.Addresses.Cache;
-using ValriVio.Core.Services.Addresses.SynchronizationService;
 using ValriVio.Core.Services.Storage;
 using ValriVio.Core.ViewModels.Addresses;
-using ValriVio.Core.ViewModels.Addresses.Offline;
 using ValriVio.Core.ViewModels.Addresses.Projects;
 using System;
 using System.Collections.Generic;
@@ -317,35 +313,35 @@ namespace ValriVio.Core.Services.Addresses.Projects
 
                 // Each title comes from the repository schema when it defines one; otherwise the
                 // localized default label is used.
-                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.ProjectId), _projectsRepository.Schema) ?? _resources[nameof(Resources.ProjectsPageLabelProject)], AddressDetailItemType.Other,
+                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.ProjectId), _projectsRepository.Schema) ?? _resources[nameof(AppStrings.ProjectsPageLabelProject)], AddressDetailItemType.Other,
                     model.ProjectId);
-                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.FilialId), _projectsRepository.Schema) ?? _resources[nameof(Resources.ProjectsPageLabelFolder)], AddressDetailItemType.Other,
+                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.FilialId), _projectsRepository.Schema) ?? _resources[nameof(AppStrings.ProjectsPageLabelFolder)], AddressDetailItemType.Other,
                     model.FilialId);
-                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.ProjectGroup), _projectsRepository.Schema) ?? _resources[nameof(Resources.ProjectsPageLabelSubfolder)], AddressDetailItemType.Other,
+                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.ProjectGroup), _projectsRepository.Schema) ?? _resources[nameof(AppStrings.ProjectsPageLabelSubfolder)], AddressDetailItemType.Other,
                     model.ProjectGroup);
-                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.ProjectName), _projectsRepository.Schema) ?? _resources[nameof(Resources.ProjectsPageLabelProjectName)], AddressDetailItemType.Other,
+                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.ProjectName), _projectsRepository.Schema) ?? _resources[nameof(AppStrings.ProjectsPageLabelProjectName)], AddressDetailItemType.Other,
                     model.ProjectName);
-                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.KCarrierNumber), _projectsRepository.Schema) ?? _resources[nameof(Resources.ProjectsPageLabelKCarrierNumber)], AddressDetailItemType.Other,
+                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.KCarrierNumber), _projectsRepository.Schema) ?? _resources[nameof(AppStrings.ProjectsPageLabelKCarrierNumber)], AddressDetailItemType.Other,
                     model.KCarrierNumber);
                 // The status title is always the localized label, while its value is looked up
                 // through the schema.
-                TryAddDetails(rvalue, _resources[nameof(Resources.ProjectsPageLabelStatus)], AddressDetailItemType.Other,
+                TryAddDetails(rvalue, _resources[nameof(AppStrings.ProjectsPageLabelStatus)], AddressDetailItemType.Other,
                     model.GetStatusValue(_projectsRepository.Schema));
-                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.BuildingStart), _projectsRepository.Schema) ?? _resources[nameof(Resources.ProjectsPageLabelBuildingStart)], AddressDetailItemType.Other,
+                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.BuildingStart), _projectsRepository.Schema) ?? _resources[nameof(AppStrings.ProjectsPageLabelBuildingStart)], AddressDetailItemType.Other,
                     model.BuildingStart);
-                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.BuildingEnd), _projectsRepository.Schema) ?? _resources[nameof(Resources.ProjectsPageLabelBuildingEnd)], AddressDetailItemType.Other,
+                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.BuildingEnd), _projectsRepository.Schema) ?? _resources[nameof(AppStrings.ProjectsPageLabelBuildingEnd)], AddressDetailItemType.Other,
                     model.BuildingEnd);
-                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.OfficialInCharge), _projectsRepository.Schema) ?? _resources[nameof(Resources.ProjectsPageLabelOfficialInCharge)], AddressDetailItemType.Other,
+                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.OfficialInCharge), _projectsRepository.Schema) ?? _resources[nameof(AppStrings.ProjectsPageLabelOfficialInCharge)], AddressDetailItemType.Other,
                     model.OfficialInCharge);
-                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.ConstructionHead), _projectsRepository.Schema) ?? _resources[nameof(Resources.ProjectsPageLabelConstructionHead)], AddressDetailItemType.Other,
+                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.ConstructionHead), _projectsRepository.Schema) ?? _resources[nameof(AppStrings.ProjectsPageLabelConstructionHead)], AddressDetailItemType.Other,
                     model.ConstructionHead);
-                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.Responsible), _projectsRepository.Schema) ?? _resources[nameof(Resources.ProjectsPageLabelResponsible)], AddressDetailItemType.Other,
+                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.Responsible), _projectsRepository.Schema) ?? _resources[nameof(AppStrings.ProjectsPageLabelResponsible)], AddressDetailItemType.Other,
                     model.Responsible);
-                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.Delegate), _projectsRepository.Schema) ?? _resources[nameof(Resources.ProjectsPageLabelDelegate)], AddressDetailItemType.Other,
+                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.Delegate), _projectsRepository.Schema) ?? _resources[nameof(AppStrings.ProjectsPageLabelDelegate)], AddressDetailItemType.Other,
                     model.Delegate);
-                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.Polisher), _projectsRepository.Schema) ?? _resources[nameof(Resources.ProjectsPageLabelPolisher)], AddressDetailItemType.Other,
+                TryAddDetails(rvalue, ProjectModelExtensions.GetProjectDetailsFieldTitle(nameof(model.Polisher), _projectsRepository.Schema) ?? _resources[nameof(AppStrings.ProjectsPageLabelPolisher)], AddressDetailItemType.Other,
                     model.Polisher);
-                TryAddDetails(rvalue, _resources[nameof(Resources.ProjectsPageLabelAddress)], 
+                TryAddDetails(rvalue, _resources[nameof(AppStrings.ProjectsPageLabelAddress)], 
                     AddressDetailItemType.Address, model.GetDisplayedAddress());
                 
                 return Task.FromResult(new ApiClientResponse<IList<ProjectDetailItemViewModel>, string>(rvalue));
@@ -395,41 +391,41 @@ namespace ValriVio.Core.Services.Addresses.Projects
                 {
                     IList<ProjectAddressItemViewModel> addresses = new List<ProjectAddressItemViewModel>();
 
-                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.Title), data.Fields) ?? _resources[nameof(Resources.ProjectsPageLabelAddressTitle)], 
+                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.Title), data.Fields) ?? _resources[nameof(AppStrings.ProjectsPageLabelAddressTitle)], 
                                          AddressDetailItemType.Other, next.Title);
                     
-                    TryAddAddressDetails(addresses, _resources[nameof(Resources.ProjectsPageLabelAddressName)], 
+                    TryAddAddressDetails(addresses, _resources[nameof(AppStrings.ProjectsPageLabelAddressName)], 
                                          AddressDetailItemType.Other, next.GetDisplayedName());
                     
-                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.RespPerson), data.Fields) ?? _resources[nameof(Resources.ProjectsPageLabelAddressRespPerson)], 
+                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.RespPerson), data.Fields) ?? _resources[nameof(AppStrings.ProjectsPageLabelAddressRespPerson)], 
                                          AddressDetailItemType.Other, next.RespPerson);
                     
                     // The complete address is computed once and reused as the action value for
                     // both the street row and the zip code and place row.
                     var completeAddress = next.GetDisplayedAddress();
                     
-                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.PostOfficeBox), data.Fields) ?? _resources[nameof(Resources.ProjectsPageLabelAddressPostOfficeBox)], 
+                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.PostOfficeBox), data.Fields) ?? _resources[nameof(AppStrings.ProjectsPageLabelAddressPostOfficeBox)], 
                                          AddressDetailItemType.Other, next.PostOfficeBox);
                     
-                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.Street), data.Fields) ?? _resources[nameof(Resources.ProjectsPageLabelAddressStreet)], 
+                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.Street), data.Fields) ?? _resources[nameof(AppStrings.ProjectsPageLabelAddressStreet)], 
                                          AddressDetailItemType.Address, next.Street, completeAddress);
                     
-                    TryAddAddressDetails(addresses, _resources[nameof(Resources.ProjectsPageLabelAddressZipCodePlace)], 
+                    TryAddAddressDetails(addresses, _resources[nameof(AppStrings.ProjectsPageLabelAddressZipCodePlace)], 
                                         AddressDetailItemType.Address, next.GetDisplayedShortAddress(), completeAddress);
                     
-                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.PhoneBusiness), data.Fields) ?? _resources[nameof(Resources.ProjectsPageLabelAddressPhoneBusiness)], 
+                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.PhoneBusiness), data.Fields) ?? _resources[nameof(AppStrings.ProjectsPageLabelAddressPhoneBusiness)], 
                                          AddressDetailItemType.MainPhone, next.PhoneBusiness);
                     
-                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.PhoneMobile), data.Fields) ?? _resources[nameof(Resources.ProjectsPageLabelAddressPhoneMobile)], 
+                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.PhoneMobile), data.Fields) ?? _resources[nameof(AppStrings.ProjectsPageLabelAddressPhoneMobile)], 
                                          AddressDetailItemType.Phone, next.PhoneMobile);
                     
-                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.PhoneFax), data.Fields) ?? _resources[nameof(Resources.ProjectsPageLabelAddressPhoneFax)], 
+                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.PhoneFax), data.Fields) ?? _resources[nameof(AppStrings.ProjectsPageLabelAddressPhoneFax)], 
                                          AddressDetailItemType.Phone, next.PhoneFax);
                     
-                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.PhonePrivate), data.Fields) ?? _resources[nameof(Resources.ProjectsPageLabelAddressPhonePrivate)], 
+                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.PhonePrivate), data.Fields) ?? _resources[nameof(AppStrings.ProjectsPageLabelAddressPhonePrivate)], 
                                          AddressDetailItemType.Phone, next.PhonePrivate);
                     
-                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.Email), data.Fields) ?? _resources[nameof(Resources.ProjectsPageLabelAddressEmail)], 
+                    TryAddAddressDetails(addresses, ProjectAddressModelExtensions.GetProjectAddressDetailsFieldTitle(nameof(next.Email), data.Fields) ?? _resources[nameof(AppStrings.ProjectsPageLabelAddressEmail)], 
                                          AddressDetailItemType.Email, next.Email);
 
                     if (addresses.Any())
@@ -495,9 +491,9 @@ namespace ValriVio.Core.Services.Addresses.Projects
 
                 // The three column titles are resolved once here, before the projection, instead
                 // of once for every related project.
-                var nameTitle = typeof(ProjectModel).GetProperty(nameof(ProjectModel.ProjectName)).GetXmlAttributeTitle(_projectsRepository.Schema) ?? _resources[nameof(Resources.AddressesPageLabelProjectNumber)];
-                var officialInChargeTitle = typeof(ProjectModel).GetProperty(nameof(ProjectModel.OfficialInCharge)).GetXmlAttributeTitle(_projectsRepository.Schema) ?? _resources[nameof(Resources.AddressesPageLabelOfficialInCharge)];
-                var controlNumberTitle = typeof(ProjectModel).GetProperty(nameof(ProjectModel.KCarrierNumber)).GetXmlAttributeTitle(_projectsRepository.Schema) ?? _resources[nameof(Resources.AddressesPageLabelControlNumber)];
+                var nameTitle = typeof(ProjectModel).GetProperty(nameof(ProjectModel.ProjectName)).GetXmlAttributeTitle(_projectsRepository.Schema) ?? _resources[nameof(AppStrings.AddressesPageLabelProjectNumber)];
+                var officialInChargeTitle = typeof(ProjectModel).GetProperty(nameof(ProjectModel.OfficialInCharge)).GetXmlAttributeTitle(_projectsRepository.Schema) ?? _resources[nameof(AppStrings.AddressesPageLabelOfficialInCharge)];
+                var controlNumberTitle = typeof(ProjectModel).GetProperty(nameof(ProjectModel.KCarrierNumber)).GetXmlAttributeTitle(_projectsRepository.Schema) ?? _resources[nameof(AppStrings.AddressesPageLabelControlNumber)];
 
                 //finally make a result containing all following projects
                 return new ApiClientResponse<IList<RelatedProjectViewModel>, string>(_projectsRepository.GetAll()

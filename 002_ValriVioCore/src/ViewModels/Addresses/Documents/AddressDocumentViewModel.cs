@@ -117,7 +117,7 @@ namespace ValriVio.Core.ViewModels.Addresses.Documents
 
         public AddressDocumentViewModel(
             IAddressDocumentsService documentsService, 
-            ILocaleAdapter localeAdapter) : base(localeAdapter)
+            ILocaleAdapter localeAdapter) : base(localeAdapter, null)
         {
             _documentsService = documentsService;
         }

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using ValriVio.Core.Adapters;
 using ValriVio.Core.Models.API.Addresses.Projects;
-using ValriVio.Core.Resources;
 using ValriVio.Core.Services.UserAuth;
 using MvvmCross;
 using MvvmCross.Navigation;

@@ -1,0 +1,36 @@
+using Microsoft.Extensions.Logging;
+using MvvmCross;
+using ValriVio.Core.Adapters;
+
+namespace ValriVio.Core.ViewModels.Addresses.Projects
+{
+	/// <summary>
+	/// One row of an address attached to a project, such as its name, street or phone. It
+	/// behaves like an address detail row: phone, e-mail, web and address values act when tapped.
+	/// </summary>
+	[Preserve(AllMembers = true)]
+	public class ProjectAddressItemViewModel : AddressDetailItemViewModel
+	{
+		public ProjectAddressItemViewModel(
+			ILocaleAdapter localeAdapter,
+			IDeviceInfoAdapter deviceInfoAdapter,
+			IExtendedUserDialogs dialogs,
+
+			IClipboardAdapter clipboardAdapter,
+			ISharingAdapter sharingAdapter,
+
+			ILoggerFactory loggerFactory)
+
+			: base(
+				localeAdapter,
+				deviceInfoAdapter,
+				dialogs,
+
+				clipboardAdapter,
+				sharingAdapter,
+
+				loggerFactory)
+		{
+		}
+	}
+}
