@@ -35,7 +35,7 @@ namespace ValriVio.UI
         protected MvxBottomPopupPageBase()
         {
             // The resource must exist and hold a double, or this cast throws during construction.
-            _toolbarHeight = (double)Application.Current.Resources["sizeButtonIcon"];
+            _toolbarHeight = (double)Application.Current.Resources["SizeButtonIcon"];
         }
 
         protected override void OnSizeAllocated(double width, double height)

@@ -129,6 +129,7 @@ namespace ValriVio.Core.Localization
 		public static string AddressesPageLabelAddress => ResourceManager.GetString(nameof(AddressesPageLabelAddress), Culture);
 		public static string AddressesPageLabelBirthday => ResourceManager.GetString(nameof(AddressesPageLabelBirthday), Culture);
 		public static string AddressesPageLabelControlNumber => ResourceManager.GetString(nameof(AddressesPageLabelControlNumber), Culture);
+		public static string AddressesPageLabelDocuments => ResourceManager.GetString(nameof(AddressesPageLabelDocuments), Culture);
 		public static string AddressesPageLabelEmail => ResourceManager.GetString(nameof(AddressesPageLabelEmail), Culture);
 		public static string AddressesPageLabelEmailPrivate => ResourceManager.GetString(nameof(AddressesPageLabelEmailPrivate), Culture);
 		public static string AddressesPageLabelFax => ResourceManager.GetString(nameof(AddressesPageLabelFax), Culture);

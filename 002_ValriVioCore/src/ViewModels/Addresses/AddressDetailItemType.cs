@@ -14,8 +14,6 @@ namespace ValriVio.Core.ViewModels.Addresses
         Email,
         Website,
         Address,
-        Other,
-        Location,
-        GeoCoordinates
+        Other
     }
 }

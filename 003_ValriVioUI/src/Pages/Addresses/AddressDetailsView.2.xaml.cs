@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MvvmCross;
 using ValriVio.Core.ViewModels.Addresses;
-using ValriVio.Core.ViewModels.Tabs.Account;
 using Xamarin.Essentials;
 using ValriVio.UI.Effects;
 using ValriVio.UI.Views;
@@ -11,19 +10,12 @@ using MvvmCross.Binding.BindingContext;
 
 namespace ValriVio.UI.Pages.Addresses
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [Preserve(AllMembers = true)]
     public partial class AddressDetailsView : ContentView
     {
         /// <summary>
         /// Registered with no explicit default, so it starts false.
         /// </summary>
         public static readonly BindableProperty IsDocumentsTabProperty = BindableProperty.Create(nameof(IsDocumentsTab), typeof(bool), typeof(AddressDetailsView));
-
-        public AddressDetailsView()
-        {
-            this.InitializeComponent();
-        }
 
         private DataTemplate CreateDetailItemTemplate()
         {

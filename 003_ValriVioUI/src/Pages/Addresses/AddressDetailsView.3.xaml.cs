@@ -52,8 +52,8 @@ namespace ValriVio.UI.Pages.Addresses
                 initialsLayout.Children.Add(initialsBorder);
                 grid.Children.Add(initialsLayout);
 
-                // The casts on resource results throw when a key is missing, because a null value
-                // cannot be unboxed to Color.
+                // A missing key throws from FindResource, which falls back to the application
+                // resources indexer.
                 var nameSpan = new Span { TextColor = (Color)FindResource("ColorAccent") };
                 nameSpan.SetBinding(Span.TextProperty, "Name");
                 var addressSpan = new Span();
@@ -97,19 +97,6 @@ namespace ValriVio.UI.Pages.Addresses
 
                 return grid;
             });
-        }
-
-        /// <summary>
-        /// Looks in the page resources first, then the application resources; returns null when
-        /// neither has the key.
-        /// </summary>
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
-            return null;
         }
     }
 }

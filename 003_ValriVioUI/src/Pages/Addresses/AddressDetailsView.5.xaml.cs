@@ -7,15 +7,8 @@ using ValriVio.UI.Effects;
 
 namespace ValriVio.UI.Pages.Addresses
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [Preserve(AllMembers = true)]
     public partial class AddressDetailsView : ContentView
     {
-        public AddressDetailsView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Page resources take precedence; otherwise the application dictionary indexer is used,
         /// which throws if the key is absent there too.

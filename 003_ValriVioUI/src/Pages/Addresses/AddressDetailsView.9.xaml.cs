@@ -8,6 +8,11 @@ namespace ValriVio.UI.Pages.Addresses
         private sealed partial class ProjectItemTemplateFactory
         {
             /// <summary>
+            ///   The enclosing elements searched for resources and names, nearest first.
+            /// </summary>
+            internal object[] parentValues;
+
+            /// <summary>
             ///   Builds the row of a project item: type icon, project details and a tappable overlay.
             /// </summary>
             internal object LoadDataTemplate()

@@ -17,6 +17,10 @@ namespace ValriVio.UI.Pages.Addresses
 
         private double _lastDetailsWidth;
 
+        private readonly GoogleStaticMapUriBuilder _googleMapUriBuilder;
+
+        private AddressDetailsViewModel ViewModel { get; set; }
+
         public bool IsDocumentsTab
         {
             get { return (bool)GetValue(IsDocumentsTabProperty); }
@@ -32,6 +36,13 @@ namespace ValriVio.UI.Pages.Addresses
         {
             InitializeComponent();
             _googleMapUriBuilder = Mvx.IoCProvider.Resolve<GoogleStaticMapUriBuilder>();
+
+            // XAML cannot call the template factories, so the row templates are set here.
+            BindableLayout.SetItemTemplate(detailsLayout, CreateDetailItemTemplate());
+            BindableLayout.SetItemTemplate(mainContactsLayout, new DataTemplate(CreateMainContactView));
+            BindableLayout.SetItemTemplate(personsLayout, CreatePersonItemTemplate());
+            BindableLayout.SetItemTemplate(projectsLayout, new DataTemplate(
+                new ProjectItemTemplateFactory { parentValues = new object[] { this } }.LoadDataTemplate));
         }
         
         /// <summary>
@@ -97,7 +108,7 @@ namespace ValriVio.UI.Pages.Addresses
         private void InvalidateMapUri()
         {
             var locationItem = ViewModel.Details
-                ?.FirstOrDefault(next => next.Type == AddressDetailItemType.Location);
+                ?.FirstOrDefault(next => next.Type == AddressDetailItemType.Address);
             // Without a location value there is nothing to centre on, so the map is hidden.
             if (locationItem?.Value == null)
             {

@@ -1,8 +1,6 @@
 using FFImageLoading.Transformations;
 using ValriVio.Core;
 using ValriVio.Core.Models.API.Addresses;
-using ValriVio.UI.Converters;
-using ValriVio.UI.Converters.Templated;
 using System;
 using System.Globalization;
 using Xamarin.Forms;

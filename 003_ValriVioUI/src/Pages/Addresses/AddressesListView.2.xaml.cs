@@ -14,6 +14,12 @@ namespace ValriVio.UI.Pages.Addresses
 {
     public partial class AddressesListView : ContentView
     {
+        private AddressesListView Root;
+        private Grid gridContainer;
+        private Label labelModeSelector;
+        private ExtendedLabel labelExpandCollapse;
+        private RadListView listView;
+
         /// <summary>
         /// Builds in code what XAML would declare; resources are added before any GetStaticResource
         /// call that reads them, since lookup checks this view's Resources first, so SizeColumnLeft
@@ -264,11 +270,7 @@ namespace ValriVio.UI.Pages.Addresses
 
             contactsList.GroupDescriptors.Add(new PropertyGroupDescriptor { PropertyName = "CharacterGroup" });
 
-            var groupHeaderLoader = new GroupHeaderTemplateLoader();
-            var groupHeaderTemplate = new DataTemplate(groupHeaderLoader.LoadDataTemplate);
-            groupHeaderLoader.parentValues = new object[] { groupHeaderTemplate, contactsList, container, absoluteLayout, this };
-            groupHeaderLoader.root = this;
-            contactsList.GroupHeaderTemplate = groupHeaderTemplate;
+            contactsList.GroupHeaderTemplate = CreateGroupHeaderTemplate();
 
             contactsList.GroupHeaderStyle = new ListViewGroupStyle
             {
@@ -284,11 +286,7 @@ namespace ValriVio.UI.Pages.Addresses
                 BorderWidth = 3
             };
 
-            var itemLoader = new ItemTemplateLoader();
-            var itemTemplate = new DataTemplate(itemLoader.LoadDataTemplate);
-            itemLoader.parentValues = new object[] { itemTemplate, contactsList, container, absoluteLayout, this };
-            itemLoader.root = this;
-            contactsList.ItemTemplate = itemTemplate;
+            contactsList.ItemTemplate = CreateItemTemplate();
 
             Grid.SetRow(contactsList, 4);
             Grid.SetColumnSpan(contactsList, 4);
@@ -334,6 +332,47 @@ namespace ValriVio.UI.Pages.Addresses
             }
 
             return (T)value;
+        }
+
+        /// <summary>
+        /// Builds one address row: the table type icon and the displayed name, both coloured by
+        /// the offline status.
+        /// </summary>
+        private DataTemplate CreateItemTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var grid = new Grid { ColumnSpacing = 0 };
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GetStaticResource<GridLength>("SizeColumnLeft") });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+
+                var iconLabel = new Label
+                {
+                    Margin = GetStaticResource<Thickness>("MarginDefaultLeft"),
+                    HeightRequest = GetStaticResource<GridLength>("SizeToolbar").Value,
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                    FontFamily = GetStaticResource<string>("fontAwesome5"),
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+                iconLabel.SetBinding(Label.TextProperty, new Binding("TableType", converter: GetStaticResource<IValueConverter>("ListItemTypeToIcon")));
+                iconLabel.SetBinding(Label.TextColorProperty, new Binding("IsOfflineEnabled", converter: GetStaticResource<IValueConverter>("OfflineStatusToIconColor")));
+                grid.Children.Add(iconLabel);
+
+                var nameLabel = new Label
+                {
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+                Grid.SetColumn(nameLabel, 1);
+                nameLabel.SetBinding(Label.TextProperty, new Binding("DisplayedName"));
+                nameLabel.SetBinding(Label.TextColorProperty, new Binding("IsOfflineEnabled", converter: GetStaticResource<IValueConverter>("OfflineStatusToTextColor")));
+                grid.Children.Add(nameLabel);
+
+                // The Telerik list view takes its row content as a ListViewTemplateCell.
+                return new ListViewTemplateCell { View = grid };
+            });
         }
     }
 }

@@ -4,8 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ValriVio.UI.Pages.Addresses
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
-	[Preserve(AllMembers = true)]
     public partial class AddressesListView : ContentView
 	{
 		private DataTemplate CreateGroupHeaderTemplate()
@@ -15,21 +13,21 @@ namespace ValriVio.UI.Pages.Addresses
 			return new DataTemplate(() =>
 			{
 				var grid = new Grid { ColumnSpacing = 0 };
-				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = FindResource<GridLength>("SizeColumnLeft") });
+				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GetStaticResource<GridLength>("SizeColumnLeft") });
 				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-				grid.RowDefinitions.Add(new RowDefinition { Height = FindResource<GridLength>("SizeToolbar") });
+				grid.RowDefinitions.Add(new RowDefinition { Height = GetStaticResource<GridLength>("SizeToolbar") });
 
 				// This default glyph is the collapsed state; the trigger below swaps it while the
 				// group is expanded.
 				var expanderLabel = new Label
 				{
 					Text = "\uF0DA",
-					TextColor = FindResource<Color>("ColorTextPrimaryLight"),
+					TextColor = GetStaticResource<Color>("ColorTextPrimaryLight"),
 					FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
-					FontFamily = FindResource<string>("fontAwesome5"),
+					FontFamily = GetStaticResource<string>("fontAwesome5"),
 					HorizontalTextAlignment = TextAlignment.Center,
 					VerticalTextAlignment = TextAlignment.Center,
-					Margin = FindResource<Thickness>("MarginDefaultLeft")
+					Margin = GetStaticResource<Thickness>("MarginDefaultLeft")
 				};
 				// When IsExpanded no longer matches, the trigger reverts Text to the collapsed
 				// glyph set above.
@@ -44,7 +42,7 @@ namespace ValriVio.UI.Pages.Addresses
 
 				var titleLabel = new Label
 				{
-					TextColor = FindResource<Color>("ColorPrimary"),
+					TextColor = GetStaticResource<Color>("ColorPrimary"),
 					FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
 					FontAttributes = FontAttributes.Bold,
 					HorizontalTextAlignment = TextAlignment.Start,
@@ -58,17 +56,6 @@ namespace ValriVio.UI.Pages.Addresses
 
 				return grid;
 			});
-		}
-
-		/// <summary>
-		/// Resources on this view take precedence over application-wide ones; a key found in
-		/// neither makes the application indexer throw.
-		/// </summary>
-		private T FindResource<T>(string key)
-		{
-			if (Resources != null && Resources.TryGetValue(key, out var value))
-				return (T)value;
-			return (T)Application.Current.Resources[key];
 		}
 	}
 }

@@ -1,4 +1,4 @@
-using FFImageLoading.Args;
+using FFImageLoading.Forms;
 using MvvmCross;
 using ValriVio.Core.ViewModels.Addresses;
 using Xamarin.Forms;
@@ -78,7 +78,7 @@ namespace ValriVio.UI.Pages.Addresses
             }
         }
 
-        void Handle_ImageLoadedSuccessfully(object sender, SuccessEventArgs args)
+        void Handle_ImageLoadedSuccessfully(object sender, CachedImageEvents.SuccessEventArgs args)
         {
             // Runs on the main thread because the image loader may raise Success from another
             // thread, and visibility must be changed on the UI thread.

@@ -6,6 +6,7 @@ using MvvmCross.Forms.Views;
 using ValriVio.Core.Models.Device;
 using ValriVio.Core.ViewModels.Documents;
 
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ValriVio.UI.Pages.Documents
@@ -23,6 +24,9 @@ namespace ValriVio.UI.Pages.Documents
         public EmailPreviewerPage()
         {
             InitializeComponent();
+
+            // The attachment chips are built in code; see LoadAttachmentTemplate.
+            BindableLayout.SetItemTemplate(flexLayoutAttachments, new DataTemplate(LoadAttachmentTemplate));
         }
 
         protected override void OnSizeAllocated(double width, double height)
@@ -57,6 +61,76 @@ namespace ValriVio.UI.Pages.Documents
             );
 
             base.OnSizeAllocated(width, height);
+        }
+
+        /// <summary>
+        /// Page resources win over application resources; a key found in neither throws from the
+        /// application dictionary lookup.
+        /// </summary>
+        private object FindResource(string key)
+        {
+            object value;
+            if (this.Resources != null && this.Resources.TryGetValue(key, out value))
+                return value;
+            return global::Xamarin.Forms.Application.Current.Resources[key];
+        }
+
+        private View LoadAttachmentTemplate()
+        {
+            var layout = new AbsoluteLayout
+            {
+                Padding = new Thickness(0, 0, 8, 8)
+            };
+
+            var frame = new Frame
+            {
+                Padding = new Thickness(12, 8),
+                CornerRadius = 12f,
+                BackgroundColor = (Color)FindResource("ColorEffectBorderLight"),
+                BorderColor = (Color)FindResource("ColorEffectBorder"),
+                HasShadow = false
+            };
+            AbsoluteLayout.SetLayoutFlags(frame, AbsoluteLayoutFlags.None);
+            // Width and height of -1 with no proportional flags let the frame size itself to its
+            // content at the top-left corner.
+            AbsoluteLayout.SetLayoutBounds(frame, new Rectangle(0, 0, -1, -1));
+
+            var tap = new TapGestureRecognizer();
+            // Binds through gridMain's BindingContext (the page view model), because the tile's
+            // own BindingContext is the attachment item; gridMain must be assigned before this
+            // template is built.
+            tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.AttachmentSelectedCommand", source: this.gridMain));
+            // Path "." passes the whole attachment object to the command, not just its file name.
+            tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+            frame.GestureRecognizers.Add(tap);
+
+            var stack = new StackLayout
+            {
+                Padding = new Thickness(0),
+                Orientation = StackOrientation.Horizontal
+            };
+
+            var iconLabel = new Label
+            {
+                VerticalTextAlignment = TextAlignment.Center,
+                TextColor = (Color)FindResource("ColorAccent"),
+                FontFamily = (string)FindResource("fontAwesome5Regular")
+            };
+            // The same FileName drives both the icon glyph, via the converter, and the visible
+            // name.
+            iconLabel.SetBinding(Label.TextProperty, new Binding("FileName", converter: (IValueConverter)FindResource("FileNameToIcon")));
+            stack.Children.Add(iconLabel);
+
+            var nameLabel = new Label
+            {
+                VerticalTextAlignment = TextAlignment.Center
+            };
+            nameLabel.SetBinding(Label.TextProperty, new Binding("FileName"));
+            stack.Children.Add(nameLabel);
+
+            frame.Content = stack;
+            layout.Children.Add(frame);
+            return layout;
         }
     }
 }

@@ -26,7 +26,7 @@ namespace ValriVio.UI.Views.Tree
                 // rebuilt only on the next context change.
                 Content = new Label
                 {
-                    FontFamily = (string) (OnPlatform<string>) Application.Current.Resources["fontAwesome5"],
+                    FontFamily = (string) Application.Current.Resources["fontAwesome5"],
                     TextColor = (Color) Application.Current.Resources["ColorEffectBorder"],
                     Text = node.IsExpanded ? "\uf0d7" : "\uf0da",
                     FontSize = 24,

@@ -66,7 +66,7 @@ namespace ValriVio.UI.Views.Tree
                     Children = {
                         new Label
                         {
-                            FontFamily = (string) (OnPlatform<string>) Application.Current.Resources[
+                            FontFamily = (string) Application.Current.Resources[
                                 isItem ? "fontAwesome5Regular" : "fontAwesome5"],
                             Text = isItem ? "\uf15b" : "\uf07b",
                             TextColor = (Color) Application.Current.Resources["ColorAccent"],

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ValriVio.UI.Pages.Addresses.Documents {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddressesDocumentsBrowserView
         : ContentView
         {
@@ -74,16 +73,6 @@ namespace ValriVio.UI.Pages.Addresses.Documents {
             label3.GestureRecognizers.Add(downloadTap);
             stackLayout.Children.Add(label3);
             return stackLayout;
-        }
-
-        private object FindStaticResource(string key) {
-            if(this.Resources != null && this.Resources.TryGetValue(key, out object value)) {
-                return value;
-            }
-            // The view's own dictionary is tried first, so a key defined here overrides the
-            // application-wide one. The application indexer throws if the key exists in neither
-            // place, and the caller's cast to Color throws if the entry is not a Color.
-            return Application.Current.Resources[key];
         }
     }
 }

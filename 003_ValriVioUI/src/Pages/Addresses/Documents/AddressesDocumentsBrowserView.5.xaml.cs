@@ -4,7 +4,6 @@ using ContextMenu;
 
 using FFImageLoading.Forms;
 
-using ValriVio.Core.Models.Document;
 using ValriVio.Core.ViewModels.Addresses.Documents;
 using ValriVio.UI.Effects;
 using ValriVio.UI.Views;
@@ -15,20 +14,13 @@ using Xamarin.Forms.Xaml;
 
 namespace ValriVio.UI.Pages.Addresses.Documents
 {
-	[Preserve(AllMembers = true)]
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class AddressesDocumentsBrowserView : ContentView
 	{
-		public AddressesDocumentsBrowserView()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Runs the factory once per created cell, so the handlers subscribed inside are attached
 		/// to every cell instance.
 		/// </summary>
-		private DataTemplate CreateDocumentItemTemplate()
+		private DataTemplate CreateLargeDocumentItemTemplate()
 		{
 			return new DataTemplate(() =>
 			{
@@ -245,24 +237,6 @@ namespace ValriVio.UI.Pages.Addresses.Documents
 				return onPlatform;
 
 			return (T)value;
-		}
-
-		private void Handle_DocumentImageLoadedSuccessfully(object sender, FFImageLoading.Forms.CachedImageEvents.SuccessEventArgs e)
-		{
-			// Bail out when the view's context is not a document, or when its preview is already
-			// marked Loaded, so the state is set at most once per context.
-			if (!(BindingContext is DocumentInfoViewModel documentInfoViewModel) || documentInfoViewModel.PreviewState == DocumentImagePreviewLoadState.Loaded)
-				return;
-
-			if (sender is CachedImage cachedImage)
-			{
-				// Only a success for the URI that still equals ImagePath counts. A load that
-				// finishes for a different source leaves PreviewState unchanged.
-				if (cachedImage.Source is UriImageSource imageSource && imageSource.Uri == documentInfoViewModel.ImagePath)
-				{
-					documentInfoViewModel.PreviewState = DocumentImagePreviewLoadState.Loaded;
-				}
-			}
 		}
 	}
 }

@@ -13,14 +13,8 @@ using Xamarin.Forms.Xaml.Diagnostics;
 
 namespace ValriVio.UI.Pages.Addresses.Documents
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class AddressesDocumentsBrowserView : ContentView
     {
-		public AddressesDocumentsBrowserView()
-        {
-			InitializeComponent();
-		}
-
         /// <summary>
         /// Keys defined in this view's own Resources win over application-wide ones; a key missing
         /// from both makes the Application.Current.Resources indexer throw.
@@ -37,12 +31,12 @@ namespace ValriVio.UI.Pages.Addresses.Documents
         /// Builds the cell for each document: a 48-unit icon column on the left, and name and
         /// change date stacked on the right.
         /// </summary>
-        private DataTemplate CreateDocumentItemTemplate()
+        private DataTemplate CreateSmallDirectoryItemTemplate()
         {
             return new DataTemplate(() =>
             {
                 var itemLayout = new AbsoluteLayout();
-                var nameScope = new NameScope();
+                INameScope nameScope = new NameScope();
                 // Each generated cell gets its own NameScope so the registered names below do not
                 // collide between list items.
                 NameScope.SetNameScope(itemLayout, nameScope);

@@ -1,7 +1,6 @@
 using FFImageLoading.Forms;
 using ValriVio.Core.Models.Documents;
 using ValriVio.Core.ViewModels.Addresses.Documents;
-using ValriVio.UI.Controls.Views;
 using ValriVio.UI.Helpers;
 using ValriVio.UI.Views;
 using System;
@@ -20,6 +19,20 @@ namespace ValriVio.UI.Pages.Addresses.Documents
         public AddressesDocumentsBrowserView()
         {
             InitializeComponent();
+
+            // The item templates are built in code, so they are added to the resources here and
+            // the lists pick them up through DynamicResource.
+            Resources["TemplateSwipeMenu"] = CellItemActionsTemplate;
+            Resources["DataTemplateSmallSelector"] = new AddressDocumentItemViewDataTemplateSelector
+            {
+                Document = new DataTemplate(LoadDocumentCellTemplate),
+                Directory = CreateSmallDirectoryItemTemplate()
+            };
+            Resources["DataTemplateLargeSelector"] = new AddressDocumentItemViewDataTemplateSelector
+            {
+                Document = CreateLargeDocumentItemTemplate(),
+                Directory = (DataTemplate)Resources["TemplateDirectoryLarge"]
+            };
 
             // The drop effect reports true while incoming files are being processed and false when
             // done. This shows and hides the busy indicator to match.

@@ -8,16 +8,14 @@ using Xamarin.Forms.Xaml;
 
 namespace ValriVio.UI.Pages.Addresses.Projects
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [MvvmCross.Preserve(AllMembers = true)]
     public partial class ProjectDetailsView : ContentView
     {
-        #region Constructors
+        #region Fields
 
-        public ProjectDetailsView()
-        {
-                InitializeComponent();
-        }
+        private ContentView mainContentView;
+        private ScrollView scrollViewDetails;
+        private CachedImage cachedImageAddress;
+        private FlexLayout addressesFlexLayout;
 
         #endregion
 
@@ -65,31 +63,14 @@ namespace ValriVio.UI.Pages.Addresses.Projects
                 { "ScrollViewMargins", scrollViewMargins }
             };
 
-            var dataTemplateDetailItem = new DataTemplate();
-            var detailItemLoader = new DetailItemTemplateLoader
-            {
-                parentValues = new object[] { dataTemplateDetailItem, resources, this },
-                root = this
-            };
-            ((Xamarin.Forms.Internals.IDataTemplate)dataTemplateDetailItem).LoadTemplate = detailItemLoader.LoadDataTemplate;
+            var dataTemplateDetailItem = CreateDetailItemTemplate();
             resources.Add("DataTemplateDetailItem", dataTemplateDetailItem);
 
-            var dataTemplateAddressDetailItem = new DataTemplate();
-            var addressDetailItemLoader = new AddressDetailItemTemplateLoader
-            {
-                parentValues = new object[] { dataTemplateAddressDetailItem, resources, this },
-                root = this
-            };
-            ((Xamarin.Forms.Internals.IDataTemplate)dataTemplateAddressDetailItem).LoadTemplate = addressDetailItemLoader.LoadDataTemplate;
+            // The address detail rows have the same shape as the project detail rows.
+            var dataTemplateAddressDetailItem = CreateDetailItemTemplate();
             resources.Add("DataTemplateAddressDetailItem", dataTemplateAddressDetailItem);
 
-            var dataTemplateAddressItem = new DataTemplate();
-            var addressItemLoader = new AddressItemTemplateLoader
-            {
-                parentValues = new object[] { dataTemplateAddressItem, resources, this },
-                root = this
-            };
-            ((Xamarin.Forms.Internals.IDataTemplate)dataTemplateAddressItem).LoadTemplate = addressItemLoader.LoadDataTemplate;
+            var dataTemplateAddressItem = CreateAddressItemTemplate();
             resources.Add("DataTemplateAddressItem", dataTemplateAddressItem);
 
             var dataTemplateObjectItem = new DataTemplate();
@@ -257,7 +238,7 @@ namespace ValriVio.UI.Pages.Addresses.Projects
             documentsGrid.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsDocumentsTab", source: this));
             documentsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             documentsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-            documentsGrid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)GetStaticResource("SizeButtonIcon") });
+            documentsGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength((double)GetStaticResource("SizeButtonIcon")) });
             documentsGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
 
             var documentsLabel = new Label

@@ -5,15 +5,8 @@ using ValriVio.UI.Views;
 
 namespace ValriVio.UI.Pages.Addresses.Projects
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
-	[MvvmCross.Preserve(AllMembers = true)]
 	public partial class ProjectDetailsView : ContentView
 	{
-		public ProjectDetailsView( )
-		{
-			this.InitializeComponent();
-		}
-
 		private DataTemplate CreateAddressItemTemplate()
 		{
 			// The factory runs once per item, so resources and named views are looked up for each
@@ -67,23 +60,6 @@ namespace ValriVio.UI.Pages.Addresses.Projects
 
 				return itemLayout;
 			});
-		}
-
-		private object GetStaticResource(string key)
-		{
-			// Walks up the parent chain so resources defined on any enclosing page or layout win
-			// over application ones.
-			for (Element element = this; element != null; element = element.Parent)
-			{
-				if (element is VisualElement visualElement && visualElement.Resources != null && visualElement.Resources.TryGetValue(key, out var value))
-				{
-					return value;
-				}
-			}
-			// Falls back to application-wide resources; the ResourceDictionary indexer throws when
-			// the key is absent there, and a null Application.Current gives null, which the Color
-			// casts cannot unbox.
-			return Application.Current?.Resources[key];
 		}
 	}
 }

@@ -26,6 +26,10 @@ namespace ValriVio.UI.Pages.Addresses.Projects
         /// </summary>
         private double _lastDetailsWidth;
 
+        private readonly GoogleStaticMapUriBuilder _googleMapUriBuilder;
+
+        private ProjectDetailsViewModel ViewModel { get; set; }
+
         public bool IsDocumentsTab
         {
             get => (bool) GetValue(IsDocumentsTabProperty);
@@ -99,10 +103,10 @@ namespace ValriVio.UI.Pages.Addresses.Projects
         private void InvalidateMapUri()
         {
             var geoDetail = this.ViewModel.Details?.FirstOrDefault(
-                next => next.Type == AddressDetailItemType.GeoCoordinates
+                next => next.Type == AddressDetailItemType.Address
             );
 
-            // Without a geo coordinate the map is hidden. A rebuild that fails later keeps the
+            // Without an address the map is hidden. A rebuild that fails later keeps the
             // previous map and its visibility.
             if (geoDetail == null || geoDetail.Value == null)
             {

@@ -23,11 +23,11 @@ namespace ValriVio.UI.Pages.Addresses.Projects
 
             switch (listMode)
             {
-                case ProjectsListMode.All:
+                case ProjectsListMode.Default:
                     return Default;
-                case ProjectsListMode.Current:
+                case ProjectsListMode.Active:
                     return Active;
-                case ProjectsListMode.Main:
+                case ProjectsListMode.ActiveMain:
                     return ActiveMain;
             }
 

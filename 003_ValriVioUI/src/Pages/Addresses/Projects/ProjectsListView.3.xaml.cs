@@ -11,8 +11,6 @@ using ValriVio.UI.Views;
 
 namespace ValriVio.UI.Pages.Addresses.Projects
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
-	[Preserve(AllMembers = true)]
 	public partial class ProjectsListView : ContentView
 	{
 		#region DataTemplates

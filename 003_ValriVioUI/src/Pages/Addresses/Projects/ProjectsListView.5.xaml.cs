@@ -8,6 +8,11 @@ namespace ValriVio.UI.Pages.Addresses.Projects
     {
         private sealed partial class ProjectItemTemplate
         {
+            /// <summary>
+            /// The enclosing elements whose resources are searched, nearest first.
+            /// </summary>
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 // The first column is left empty and only reserves the SizeLevelOffset indent. The
@@ -42,7 +47,7 @@ namespace ValriVio.UI.Pages.Addresses.Projects
                 {
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     Margin = (Thickness)FindResource("MarginDefaultLeft"),
-                    HeightRequest = (double)FindResource("SizeToolbar"),
+                    HeightRequest = ((GridLength)FindResource("SizeToolbar")).Value,
                     VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center"),
                     HorizontalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center")
                 };

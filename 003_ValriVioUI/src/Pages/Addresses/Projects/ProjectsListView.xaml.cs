@@ -36,7 +36,13 @@ namespace ValriVio.UI.Pages.Addresses.Projects
             _expandCollapseListCommand ?? (_expandCollapseListCommand = new MvxCommand(ExpandCollapseList));
 
         public ProjectsListView()
-            => InitializeComponent();
+        {
+            InitializeComponent();
+
+            // XAML cannot call the template factories, so the list's templates are set here.
+            listView.ItemTemplate = new DataTemplate(new ProjectItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
+            listView.GroupHeaderTemplate = LoadDataTemplate();
+        }
 
         protected override void OnBindingContextChanged()
         {

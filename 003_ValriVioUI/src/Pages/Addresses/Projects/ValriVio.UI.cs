@@ -7,8 +7,14 @@ namespace ValriVio.UI.Pages.Addresses.Projects
 {
     public partial class ProjectDetailsView : ContentView
     {
-        private sealed partial class av
+        private sealed partial class ObjectItemTemplateLoader
         {
+            /// <summary>
+            /// The enclosing template, resources and view, searched nearest first.
+            /// </summary>
+            internal object[] parentValues;
+            internal ProjectDetailsView root;
+
             /// <summary>
             /// Builds one project row by hand. Every FindResource call here throws
             /// KeyNotFoundException when a key is missing, so a renamed resource fails when the row

@@ -1,0 +1,11 @@
+namespace Seldenor.PasswordAutofill.Core
+{
+    /// <summary>
+    /// What a text field holds, as told to the autofill service.
+    /// </summary>
+    public enum TextContentType
+    {
+        Username,
+        Password,
+    }
+}
