@@ -30,6 +30,8 @@ using Google.Android.Material.TextField;
 using Java.Lang;
 using Android.Views.InputMethods;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Seldenor.DrawingView.Core.DrawingView), typeof(Seldenor.DrawingView.Android.DrawingViewRenderer))]
+
 namespace Seldenor.DrawingView.Android
 {
     /// <summary>

@@ -125,6 +125,7 @@ namespace MvvmCross.IoC
 
         private readonly object _lock = new object();
         private readonly Dictionary<Type, Registration> _registrations = new Dictionary<Type, Registration>();
+        private readonly Dictionary<Type, Type> _openGenerics = new Dictionary<Type, Type>();
 
         public MvxIoCProvider()
         {
@@ -134,7 +135,14 @@ namespace MvvmCross.IoC
         private Registration Find(Type type)
         {
             lock (_lock)
-                return _registrations.TryGetValue(type, out var registration) ? registration : null;
+            {
+                if (_registrations.TryGetValue(type, out var registration))
+                    return registration;
+                // An open generic registration (ILogger<> -> Logger<>) serves each closed type.
+                if (type.IsGenericType && _openGenerics.TryGetValue(type.GetGenericTypeDefinition(), out var open))
+                    return new Registration(() => IoCConstruct(open.MakeGenericType(type.GetGenericArguments())), isSingleton: false);
+                return null;
+            }
         }
 
         private void Add(Type type, Registration registration)
@@ -237,7 +245,16 @@ namespace MvvmCross.IoC
         public void RegisterType<TInterface>(Func<TInterface> constructor) where TInterface : class
             => RegisterType(typeof(TInterface), () => constructor());
 
-        public void RegisterType(Type tFrom, Type tTo) => RegisterType(tFrom, () => IoCConstruct(tTo));
+        public void RegisterType(Type tFrom, Type tTo)
+        {
+            if (tTo.IsGenericTypeDefinition)
+            {
+                lock (_lock)
+                    _openGenerics[tFrom] = tTo;
+                return;
+            }
+            RegisterType(tFrom, () => IoCConstruct(tTo));
+        }
 
         public void RegisterType(Type t, Func<object> constructor) => Add(t, new Registration(constructor, isSingleton: false));
 

@@ -120,6 +120,7 @@ namespace MvvmCross.Core
                 iocProvider.RegisterSingleton(provider);
             var factory = CreateLogFactory() ?? NullLoggerFactory.Instance;
             iocProvider.RegisterSingleton(factory);
+            iocProvider.RegisterType(typeof(ILogger<>), typeof(Logger<>));
             MvxLogHost.Default = factory.CreateLogger("MvvmCross");
         }
 

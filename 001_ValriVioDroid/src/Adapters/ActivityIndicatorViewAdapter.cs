@@ -9,7 +9,7 @@ namespace ValriVio.Droid.Adapters
     /// Maps the busy indicator to the sync notification; the getter always returns false and does
     /// not track state.
     /// </summary>
-    [Preserve(AllMembers = true)]
+    [MvvmCross.Preserve(AllMembers = true)]
     public sealed class ActivityIndicatorViewAdapter : IActivityIndicatorViewAdapter
     {
         public bool IsRunning

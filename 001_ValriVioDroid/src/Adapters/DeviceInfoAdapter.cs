@@ -17,7 +17,7 @@ namespace ValriVio.Droid.Adapters
     /// Screen sizes are computed once and cached; later rotation or display changes are not picked
     /// up.
     /// </summary>
-    [Preserve(AllMembers = true)]
+    [MvvmCross.Preserve(AllMembers = true)]
     public class DeviceInfoAdapter : IDeviceInfoAdapter
     {
         private int? _widthInDpi;
@@ -65,7 +65,7 @@ namespace ValriVio.Droid.Adapters
 
                 // When the identifier is not found it is 0 and the pixel size lookup for it
                 // throws.
-                int statusBarIdentifier = Resources.GetIdentifier(name: "status_bar_height", type: "dimen", package: "android");
+                int statusBarIdentifier = Resources.GetIdentifier("status_bar_height", "dimen", "android");
                 int statusBarHeightInPixels = Resources.GetDimensionPixelSize(statusBarIdentifier);
 
                 _statusBarHeightInDpi = (int)(statusBarHeightInPixels / _scale);

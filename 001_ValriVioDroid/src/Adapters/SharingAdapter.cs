@@ -147,7 +147,7 @@ namespace ValriVio.Droid.Adapters
             Uri _GetProviderUri()
             {
                 string documentId = _providerParser.CreateDocumentId(model.Path);
-                return DocumentsContract.BuildDocumentUri(Android.App.Application.Context.GetString(Resource.String.FournisseurDocumentsProvider),
+                return DocumentsContract.BuildDocumentUri(Android.App.Application.Context.GetString(Resource.String.app_domain_documents_provider),
                     documentId);
             }
 

@@ -13,6 +13,9 @@ using ValriVio.UI.Effects;
 using Color = Android.Graphics.Color;
 using View = Android.Views.View;
 
+[assembly: Xamarin.Forms.ResolutionGroupName("ValriVio")]
+[assembly: Xamarin.Forms.ExportEffect(typeof(ValriVio.Droid.Effects.PlatformTransparentSelectableEffect), nameof(ValriVio.UI.Effects.TransparentSelectableEffect))]
+
 namespace ValriVio.Droid.Effects
 {
     [Preserve(AllMembers = true)]

@@ -519,7 +519,7 @@ namespace ValriVio.Droid.Providers
 
         private void IncludeAddressDocuments(string parentDocumentId, MatrixCursor result)
         {
-            var docsContainer = new DocumentsContainer(Parser.GetDocIdNoRoots(parentDocumentId));
+            var docsContainer = new DocumentsContainer(SeldenorPath.GetNormalizedDirectoryPath(Parser.GetDocIdNoRoots(parentDocumentId)));
             var addressDocumentsTask = AddressDocumentsService.GetAddressDocumentsAsync(docsContainer);
             addressDocumentsTask.Wait();
 
@@ -547,7 +547,7 @@ namespace ValriVio.Droid.Providers
 
             switch (type)
             {
-                case DocumentsProviderItemType.File:
+                case DocumentsProviderItemType.Temp:
                     IncludeFile(result, documentId,
                         displayName: SeldenorPath.GetDisplayedName(documentId),
                         isDirectory: false);
@@ -614,7 +614,7 @@ namespace ValriVio.Droid.Providers
                             }
                             else
                             {
-                                var downloadTask = AddressDocumentsService.GetDownloadedDocumentAsync(documentIdNoRoot);
+                                var downloadTask = AddressDocumentsService.GetDownloadedDocumentAsync(documentIdNoRoot, null);
                                 downloadTask.Wait();
                                 if (downloadTask.Result.HasData)
                                 {
@@ -796,14 +796,14 @@ namespace ValriVio.Droid.Providers
 
             // Temporary files already exist in the cache; any other document is downloaded first,
             // which returns its local path.
-            if (Parser.GetDocumentType(documentId) == DocumentsProviderItemType.File)
+            if (Parser.GetDocumentType(documentId) == DocumentsProviderItemType.Temp)
             {
                 localFileName = GetFileNameForTempDocId(documentId);
             }
             else
             {
                 var documentTask = AddressDocumentsService.DownloadDocumentAsync(
-                    Parser.GetDocIdNoRoots(documentId), cancellationToken);
+                    Parser.GetDocIdNoRoots(documentId), null, cancellationToken);
                 documentTask.Wait();
 
                 localFileName = documentTask.Result.Data;

@@ -3,6 +3,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using MvvmCross;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ValriVio.UI.Views.CopyableLabel), typeof(ValriVio.Droid.Renderers.CopyableLabelRenderer))]
+
 namespace ValriVio.Droid.Renderers
 {
     /// <summary>

@@ -5,6 +5,8 @@ using Xamarin.Forms.Platform.Android;
 using ValriVio.Droid.Helpers;
 using ValriVio.UI.Views;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ValriVio.UI.Views.ExtendedEntry), typeof(ValriVio.Droid.Renderers.ExtendedEntryRenderer))]
+
 namespace ValriVio.Droid.Renderers
 {
     /// <summary>

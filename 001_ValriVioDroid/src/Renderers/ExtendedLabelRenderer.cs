@@ -8,6 +8,8 @@ using Xamarin.Forms.Platform.Android;
 using ValriVio.Droid.Helpers;
 using ValriVio.UI.Views;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ValriVio.UI.Views.ExtendedLabel), typeof(ValriVio.Droid.Renderers.ExtendedLabelRenderer))]
+
 namespace ValriVio.Droid.Renderers
 {
     /// <summary>

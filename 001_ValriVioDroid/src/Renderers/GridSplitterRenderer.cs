@@ -6,6 +6,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using ValriVio.UI.Views;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ValriVio.UI.Views.GridSplitter), typeof(ValriVio.Droid.Renderers.GridSplitterRenderer))]
+
 namespace ValriVio.Droid.Renderers
 {
     [Preserve(AllMembers = true)]

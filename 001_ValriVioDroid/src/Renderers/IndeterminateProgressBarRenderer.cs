@@ -12,6 +12,8 @@ using ValriVio.Droid.Helpers;
 using ValriVio.UI.Views;
 using ProgressBar = Android.Widget.ProgressBar;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ValriVio.UI.Views.IndeterminateProgressBar), typeof(ValriVio.Droid.Renderers.IndeterminateProgressBarRenderer))]
+
 namespace ValriVio.Droid.Renderers
 {
     [Preserve(AllMembers = true)]

@@ -5,6 +5,8 @@ using Xamarin.Forms.Platform.Android;
 using MvvmCross;
 using WebViewClient = Android.Webkit.WebViewClient;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ValriVio.UI.Views.LocalWebView), typeof(ValriVio.Droid.Renderers.LocalWebViewRenderer))]
+
 namespace ValriVio.Droid.Renderers
 {
     [Preserve( AllMembers = true )]

@@ -15,13 +15,15 @@ using Xamarin.Forms.Platform.Android;
 using AndroidDragEvent = Android.Views.DragEvent;
 using Preserve = MvvmCross.PreserveAttribute;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(ValriVio.Droid.Effects.DragAndDrop.PlatformMultitaskingDropEffect), nameof(ValriVio.UI.Effects.MultitaskingDropEffect))]
+
 namespace ValriVio.Droid.Effects.DragAndDrop
 {
     /// <summary>
     /// Effect that copies items dropped from other apps into local files and hands them to the
     /// shared MultitaskingDropEffect.
     /// </summary>
-    [Preserve(AllMembers = true)]
+    [MvvmCross.Preserve(AllMembers = true)]
     public class PlatformMultitaskingDropEffect : PlatformEffect
     {
         private readonly ILogger<PlatformMultitaskingDropEffect> _logger = Mvx.IoCProvider.Resolve<ILoggerFactory>().CreateLogger<PlatformMultitaskingDropEffect>();

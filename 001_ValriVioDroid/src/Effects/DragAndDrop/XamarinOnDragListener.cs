@@ -14,7 +14,7 @@ namespace ValriVio.Droid.Effects.DragAndDrop
     /// Drag listener that tints the target view through each drag phase and passes the drop to the
     /// handler.
     /// </summary>
-    [Preserve(AllMembers = true)]
+    [MvvmCross.Preserve(AllMembers = true)]
     public class XamarinOnDragListener : Java.Lang.Object, AndroidView.IOnDragListener
     {
         private readonly DragEventDropHandler _dropHandler;

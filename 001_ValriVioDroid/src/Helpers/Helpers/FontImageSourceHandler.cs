@@ -9,6 +9,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Color = Xamarin.Forms.Color;
 
+[assembly: Xamarin.Forms.ExportImageSourceHandler(typeof(Xamarin.Forms.FontImageSource), typeof(ValriVio.Droid.Helpers.Helpers.FontImageSourceHandler))]
+
 namespace ValriVio.Droid.Helpers.Helpers
 {
     [Preserve(AllMembers = true)]
