@@ -86,9 +86,9 @@ namespace Android.StandIn
 
         #region Display
 
-        /// <summary>The phone's screen: 360 x 640 dp at density 3 (480 dpi).</summary>
-        public const int ScreenWidthDp = 360;
-        public const int ScreenHeightDp = 640;
+        /// <summary>The phone's screen: 360 x 640 dp at density 3 (480 dpi). The device stand-in may set another size before the app starts (e.g. 800 dp wide for a tablet).</summary>
+        public static int ScreenWidthDp { get; set; } = 360;
+        public static int ScreenHeightDp { get; set; } = 640;
         public const float Density = 3.0f;
         public const int StatusBarHeightDp = 24;
         public static int ScreenWidthPixels => (int)(ScreenWidthDp * Density);
@@ -1059,9 +1059,10 @@ namespace Android.StandIn
                     return false;
                 }
 
-                var executed = MainLoop.Main.ExecutedCount;
+                // Ticks of a repeating timer (an endless progress animation) are no work: WorkCount skips them.
+                var executed = MainLoop.Main.WorkCount;
                 Thread.Sleep(50);
-                if (HttpRequestsInFlight == 0 && MainLoop.Main.IsIdle && MainLoop.Main.ExecutedCount == executed)
+                if (HttpRequestsInFlight == 0 && MainLoop.Main.IsIdle && MainLoop.Main.WorkCount == executed)
                 {
                     return true;
                 }

@@ -24,6 +24,7 @@ namespace Android.StandIn
         readonly LoopSynchronizationContext _context;
         bool _running;
         long _executed;
+        long _executedWork;
 
         sealed class Item
         {
@@ -71,6 +72,12 @@ namespace Android.StandIn
 
         /// <summary>Number of actions run so far; changes whenever the loop has done something.</summary>
         public long ExecutedCount => Interlocked.Read(ref _executed);
+
+        /// <summary>
+        /// Number of actions run that counted as work: everything but the delayed actions posted as not
+        /// keeping the loop busy (the repeats of a timer). It stays still while only such timers tick.
+        /// </summary>
+        public long WorkCount => Interlocked.Read(ref _executedWork);
 
         /// <summary>Raised on the main thread when a posted action throws. The loop goes on.</summary>
         public event EventHandler<MainLoopExceptionEventArgs> UnhandledException;
@@ -317,6 +324,11 @@ namespace Android.StandIn
                     // A posted action may have changed the thread's context; the loop keeps its own.
                     SynchronizationContext.SetSynchronizationContext(_context);
                     Interlocked.Increment(ref _executed);
+                    if (next.KeepsBusy)
+                    {
+                        Interlocked.Increment(ref _executedWork);
+                    }
+
                     lock (_lock)
                     {
                         _running = false;

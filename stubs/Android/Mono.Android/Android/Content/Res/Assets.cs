@@ -111,6 +111,9 @@ namespace Android.Content.Res
             return stream;
         }
 
+        /// <summary>Reads the described bytes (what a caller such as the system's file browser does with a thumbnail); disposing closes the descriptor.</summary>
+        public Stream CreateInputStream() => CreateStream();
+
         public void Close() => ParcelFileDescriptor?.Close();
 
         protected override void Dispose(bool disposing)
