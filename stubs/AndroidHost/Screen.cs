@@ -125,16 +125,17 @@ namespace AndroidHost
                 var drawer = chain.OfType<FlyoutPage>().FirstOrDefault(f => f.Flyout != null);
                 if (stack != null && NavigationPage.GetHasBackButton(stack.CurrentPage))
                 {
-                    var target = Add("up", stack, "up", "up");
-                    toolbar.Add("[" + target.Number + "] (up)");
+                    var target = Add("up", stack, "up", "(up)");
+                    toolbar.Add("[" + target.Number + "] " + target.Text);
                 }
                 else if (drawer != null)
                 {
-                    var target = Add("menu", drawer, "menu", "menu");
-                    toolbar.Add("[" + target.Number + "] " + (drawer.IsPresented ? "(close menu)" : "(menu)"));
+                    var target = Add("menu", drawer, "menu", drawer.IsPresented ? "(close menu)" : "(menu)");
+                    toolbar.Add("[" + target.Number + "] " + target.Text);
                 }
 
-                foreach (var item in chain.SelectMany(p => p.ToolbarItems).Distinct())
+                // An open drawer covers the toolbar's items.
+                foreach (var item in chain.SelectMany(p => p.ToolbarItems).Distinct().Where(i => drawer?.IsPresented != true))
                 {
                     if (!item.IsEnabled && item.Command == null && string.IsNullOrEmpty(item.Text))
                     {
@@ -634,12 +635,17 @@ namespace AndroidHost
             target.Cell = cell;
             target.GroupIndex = groupIndex;
             target.Index = index;
-            Line(depth, Num() + " item " + Quote(text) + (selected ? " (selected)" : ""));
+            Line(depth, Num() + " item " + Quote(text) + (selected ? " (selected)" : "") + (view != null && Highlighted(view) ? " (highlighted)" : ""));
             if (view != null)
             {
                 WalkInner(view, depth + 1, true);
             }
         }
+
+        /// <summary>The row shows a bar in the app's accent colour (e.g. the menu's current section).</summary>
+        static bool Highlighted(Element element) => element is BoxView box
+            ? Application.Current.Resources.TryGetValue("ColorAccent", out var accent) && box.Color.Equals(accent)
+            : Children(element).Any(Highlighted);
 
         /// <summary>What the user can act on inside a list row (buttons, switches, entries, tappable views), and nested lists.</summary>
         void WalkInner(Element element, int depth, bool root)
