@@ -162,6 +162,13 @@ namespace Xamarin.Forms.Platform.Android
                 return true;
             }
 
+            // An open drawer closes first, as Android's drawer layout does.
+            if (mainPage is FlyoutPage flyout && flyout.IsPresented && ((IFlyoutPageController)flyout).CanChangeIsPresented)
+            {
+                flyout.IsPresented = false;
+                return true;
+            }
+
             return mainPage.SendBackButtonPressed();
         }
 
