@@ -1,6 +1,7 @@
 // Part of the device stand-in (the phone): the system's Files app acting on the app's DocumentsProvider through
 // the ContentResolver and DocumentsContract, from a thread other than the main one (as the provider's binder
-// threads are on Android). Cursors are printed as rows of column=value.
+// threads are on Android). Cursors are printed as rows of column=value, the provider's change notifications as
+// "files: notified <document id>".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +19,18 @@ namespace AndroidHost
             + "| create <parentDocId> <mime> <name> | rename <docId> <newName> | delete <docId> | thumb <docId> <localPath>";
 
         static ContentResolver Resolver => Device.Application.ContentResolver;
+
+        /// <summary>Shows the provider's change notifications, as the Files app refreshes the folder it watches.</summary>
+        public FilesApp()
+        {
+            Device.ContentChanged += (s, uri) =>
+            {
+                if (uri.Authority == Authority())
+                {
+                    Program.Out("files: notified " + (DocumentsContract.IsDocumentUri(Device.Application, uri) ? DocumentsContract.GetDocumentId(uri) : uri.ToString()));
+                }
+            };
+        }
 
         /// <summary>The authority of the app's documents provider (the one DocumentsProvider among the providers).</summary>
         static string Authority()
