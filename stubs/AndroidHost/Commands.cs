@@ -712,7 +712,12 @@ namespace AndroidHost
 
         static void Work()
         {
+            // Notifications a worker shows while it runs (and takes away when done) are listed after its result.
+            var shown = new List<string>();
+            EventHandler posted = (s, e) => { lock (shown) shown.AddRange(Device.Notifications.Values.Select(n => n.ToString()).Except(shown).ToList()); };
+            Device.NotificationsChanged += posted;
             var results = Device.RunScheduledWorkAsync().GetAwaiter().GetResult();
+            Device.NotificationsChanged -= posted;
             if (results.Count == 0)
             {
                 Program.Out("work: nothing scheduled");
@@ -721,6 +726,11 @@ namespace AndroidHost
             foreach (var result in results)
             {
                 Program.Out("work: " + result);
+            }
+
+            foreach (var notification in shown)
+            {
+                Program.Out("work: notification " + notification);
             }
         }
 
