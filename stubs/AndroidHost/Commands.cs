@@ -315,6 +315,9 @@ namespace AndroidHost
                         }
 
                         break;
+                    case "pdf-save":
+                        ((Syncfusion.SfPdfViewer.XForms.SfPdfViewer)target.Element).PressSaveButton();
+                        break;
                     case "tap":
                         TapView((View)target.Element);
                         break;

@@ -151,6 +151,14 @@ namespace AndroidHost
                     Line(0, "toolbar: " + string.Join("  ", toolbar));
                 }
 
+                // A page's own title bar content (NavigationPage.TitleView).
+                var titleView = chain.Select(NavigationPage.GetTitleView).LastOrDefault(v => v != null);
+                if (titleView != null)
+                {
+                    Line(0, "title view:");
+                    Walk(titleView, 1);
+                }
+
                 var flyout = chain.OfType<FlyoutPage>().FirstOrDefault(f => f.IsPresented);
                 if (flyout != null)
                 {
@@ -398,6 +406,15 @@ namespace AndroidHost
                         return;
                     }
 
+                case Syncfusion.SfPdfViewer.XForms.SfPdfViewer pdf:
+                    Line(depth, "PdfViewer" + N(name) + " " + (pdf.IsDocumentLoaded ? "document of " + pdf.DocumentLength + " bytes" : "(no document)"));
+                    if (pdf.IsDocumentLoaded)
+                    {
+                        Add("pdf-save", pdf, null, "viewer save");
+                        Line(depth + 1, Num() + " Button \"viewer save\" (the viewer's own)");
+                    }
+
+                    return;
                 case RefreshView refresh:
                     Add("refresh", refresh, name, null);
                     Line(depth, Num() + " RefreshView" + N(name) + (refresh.IsRefreshing ? " (refreshing)" : "") + " (pull to refresh)");
@@ -799,7 +816,14 @@ namespace AndroidHost
 
             try
             {
-                Platform.CreateRendererWithContext(element, Device.CurrentActivity ?? Forms.Context);
+                var renderer = Platform.CreateRendererWithContext(element, Device.CurrentActivity ?? Forms.Context);
+                // A page's content fills the screen below the status bar: its native views get that size.
+                if (element.Parent is Page)
+                {
+                    int width = Device.ScreenWidthPixels, height = Device.ScreenHeightPixels - (int)(Device.StatusBarHeightDp * Device.Density);
+                    renderer.View.Measure(AView.MeasureSpec.MakeMeasureSpec(width, Android.Views.MeasureSpecMode.Exactly), AView.MeasureSpec.MakeMeasureSpec(height, Android.Views.MeasureSpecMode.Exactly));
+                    renderer.View.Layout(0, 0, width, height);
+                }
             }
             catch (Exception e)
             {

@@ -266,6 +266,16 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        /// <summary>The native control fills the renderer.</summary>
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            if (Control != null)
+            {
+                Control.Measure(MeasureSpec.MakeMeasureSpec(r - l, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(b - t, MeasureSpecMode.Exactly));
+                Control.Layout(0, 0, r - l, b - t);
+            }
+        }
+
         internal override void OnEnabledChanged(bool enabled)
         {
             if (Control != null)
