@@ -23,6 +23,10 @@ namespace ValriVio.Core.Models.Documents
 			//
 			var bodyHtml = self.BodyHtml;
 
+			// A message with only a plain-text body has no HTML; the parser then shows the text.
+			if (bodyHtml == null)
+				return null;
+
 			var matchFilters = new Regex(@"src=""cid:(?<FileName>[^@]+)@[^""]*""",
 				RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
