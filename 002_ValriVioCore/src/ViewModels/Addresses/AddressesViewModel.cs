@@ -155,7 +155,8 @@ namespace ValriVio.Core.ViewModels.Addresses
             {
                 if (DesiredAddressNr != null && ListViewModel.DisplayedContacts != null)
                 {
-                    var item = ListViewModel.DisplayedContacts.FirstOrDefault(next => next.Model.AddressNr == DesiredAddressNr.Value);
+                    // Contact persons (QAdressAqbez) carry their company's number too, so only an address row matches.
+                    var item = ListViewModel.DisplayedContacts.FirstOrDefault(next => next.Model.TableType == AddressItemTable.QAdressDbf && next.Model.AddressNr == DesiredAddressNr.Value);
                     if (item != null)
                         ListViewModel.SelectedItem = item;
                 }
