@@ -68,6 +68,7 @@ namespace AndroidHost
                 sLog?.Flush();
             };
             WatchForChanges();
+            LogPopups();
 
             try
             {
@@ -337,5 +338,44 @@ namespace AndroidHost
         }
 
         internal static void MarkDirty() => sDirty = true;
+
+        /// <summary>
+        /// A popup may come and go within one typed line (the sync popup closes itself when done): the device
+        /// log keeps each popup as it was shown when it closed.
+        /// </summary>
+        static void LogPopups()
+        {
+            Xamarin.Forms.Application watched = null;
+            Device.ActivitiesChanged += (s, e) => MainLoop.Main.Post(() =>
+            {
+                var app = Xamarin.Forms.Application.Current;
+                if (app == null || app == watched)
+                {
+                    return;
+                }
+
+                watched = app;
+                Action<Xamarin.Forms.Page> shown = page => Device.WriteLog(Android.Util.LogPriority.Info, "Popup", "shown: " + page.GetType().Name);
+                foreach (var popup in Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack)
+                {
+                    shown(popup);
+                }
+
+                app.PageAppearing += (s2, page) =>
+                {
+                    if (page is Rg.Plugins.Popup.Pages.PopupPage)
+                    {
+                        shown(page);
+                    }
+                };
+                app.PageDisappearing += (s2, page) =>
+                {
+                    if (page is Rg.Plugins.Popup.Pages.PopupPage)
+                    {
+                        Device.WriteLog(Android.Util.LogPriority.Info, "Popup", "closed: " + Screen.DescribePage(page));
+                    }
+                };
+            });
+        }
     }
 }

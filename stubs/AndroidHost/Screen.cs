@@ -64,6 +64,14 @@ namespace AndroidHost
             return screen;
         }
 
+        /// <summary>One page as the screen shows it (a popup that is closing); must run on the main loop.</summary>
+        public static string DescribePage(Page page)
+        {
+            var screen = new Screen(null);
+            screen.WalkPage(page, 1);
+            return page.GetType().Name + "\n" + screen._text.ToString().TrimEnd('\n');
+        }
+
         // Inside a list row only what the user can act on is listed: the row's line already shows its text.
         int _quiet;
 

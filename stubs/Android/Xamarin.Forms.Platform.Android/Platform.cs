@@ -3,7 +3,8 @@
 // keeps it on the element; and, for the activity that loaded the Forms application, it hosts the pages:
 // the pages on screen get Appearing / Disappearing as they come and go (after the change, as the real
 // platform does once the page's views are attached), the renderers of pages that left for good are
-// disposed (their effects detach), and the back button goes to the top modal page or the main page.
+// disposed (their effects detach), the pages shown are laid out at the screen's size, and the back button
+// goes to the top modal page or the main page.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -25,6 +26,7 @@ namespace Xamarin.Forms.Platform.Android
         readonly Context _context;
         readonly Application _application;
         readonly HashSet<Page> _watched = new HashSet<Page>();
+        readonly HashSet<Page> _onPlatform = new HashSet<Page>();
         List<Page> _shown = new List<Page>();
         HashSet<Page> _inTree = new HashSet<Page>();
         bool _refreshPosted;
@@ -175,6 +177,14 @@ namespace Xamarin.Forms.Platform.Android
 
         void OnTreeChanged(object sender, EventArgs e) => PostRefresh();
 
+        static void OnDescendantAdded(object sender, ElementEventArgs e)
+        {
+            if (e.Element is VisualElement element)
+            {
+                element.IsPlatformEnabled = true;
+            }
+        }
+
         void OnPagePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(NavigationPage.CurrentPage) || e.PropertyName == nameof(FlyoutPage.Flyout)
@@ -223,6 +233,31 @@ namespace Xamarin.Forms.Platform.Android
                 Watch(page);
             }
 
+            // The window lays the pages shown out at the screen's size (a flyout page's flyout and detail too); their
+            // elements are on the platform (as once their renderers exist), so Xamarin.Forms measures and arranges them.
+            var screen = new Rectangle(0, 0, global::Android.StandIn.Device.ScreenWidthDp, global::Android.StandIn.Device.ScreenHeightDp);
+            foreach (var page in shown)
+            {
+                if (_onPlatform.Add(page))
+                {
+                    page.DescendantAdded += OnDescendantAdded;
+                }
+
+                foreach (var element in ((IElementController)page).Descendants().OfType<VisualElement>())
+                {
+                    element.IsPlatformEnabled = true;
+                }
+
+                page.IsPlatformEnabled = true;
+                if (page is FlyoutPage flyoutPage && flyoutPage.Flyout != null && flyoutPage.Detail != null)
+                {
+                    ((IFlyoutPageController)flyoutPage).FlyoutBounds = screen;
+                    ((IFlyoutPageController)flyoutPage).DetailBounds = screen;
+                }
+
+                page.Layout(screen);
+            }
+
             foreach (var page in _shown.Where(p => !shown.Contains(p)).Reverse().ToList())
             {
                 page.SendDisappearing();
@@ -238,6 +273,11 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var gone in _inTree.Where(p => !inTree.Contains(p)).ToList())
             {
                 Unwatch(gone);
+                if (_onPlatform.Remove(gone))
+                {
+                    gone.DescendantAdded -= OnDescendantAdded;
+                }
+
                 DisposeRenderers(gone);
             }
 
