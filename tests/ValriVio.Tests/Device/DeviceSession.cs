@@ -77,11 +77,11 @@ namespace ValriVio.Tests.Device
             return this;
         }
 
-        /// <summary>Starts the app on the device and returns its first screen.</summary>
-        public string Start()
+        /// <summary>Starts the app on the device (options of the device stand-in, e.g. "--width-dp 800") and returns its first screen.</summary>
+        public string Start(string options = "")
         {
             var hosts = string.Join(";", new[] { "login.vendor.example", "info.vendor.example", "info.vendor-alt.example" }.Select(h => h + "=" + BackendUrl));
-            _device = Run(Built("AndroidHost"), "--data \"" + DataFolder + "\"", hosts, line => _lines.Add(line));
+            _device = Run(Built("AndroidHost"), "--data \"" + DataFolder + "\" " + options, hosts, line => _lines.Add(line));
             return ReadThroughScreen();
         }
 
