@@ -524,7 +524,8 @@ namespace Seldenor.DrawingView.Android
                                 return;
                             }
                             imageView.SetImageBitmap(loaded);
-
+                            // The picture's box is known only now: fit the photo and the drawing surface to it.
+                            OnSizeChanged(Width, Height, Width, Height);
                         });
                     });
                 }

@@ -39,8 +39,15 @@ public class DocumentViewersTests
     static string ZigZag(int x0, int y0, int y1) =>
         "draw drawingView " + string.Join(" ", Enumerable.Range(0, 13).Select(i => (x0 + 20 * i) + "," + (i % 2 == 0 ? y0 : y1)));
 
+    /// <summary>The first and last rows of the band of columns with a clearly changed pixel.</summary>
+    static (int First, int Last) Rows(SKBitmap a, SKBitmap b, int x0, int w)
+    {
+        var rows = Enumerable.Range(0, a.Height).Where(y => Changed(a, b, x0, y, w, 1) > 0).ToList();
+        return rows.Count == 0 ? (-1, -1) : (rows.First(), rows.Last());
+    }
+
     [Fact]
-    public void Image_ClosedUnchangedUploadsNothing_AnnotatedUploadsTheStrokes()
+    public void Image_ClosedUnchangedUploadsNothing_AnnotatedUploadsTheStrokesWhereDrawn()
     {
         using var device = OpenDocuments();
         var jpeg = Backend(device, "Baustelle Seewil.jpg");
@@ -49,17 +56,24 @@ public class DocumentViewersTests
         Do(device, "tap icon f00d", Listed);
         Assert.Equal(seed, File.ReadAllBytes(jpeg));
 
+        // The 200 x 150 picture fills the view's 1080 px width: 810 px high from row 519 of its 1848, 5.4 px a pixel.
         Do(device, "tap Baustelle Seewil.jpg", "modal: DrawingPage");
-        foreach (var line in new[] { "tap icon f30c", "answer Freehand", "tap icon f0c8", "answer Blue", ZigZag(160, 200, 600), "tap icon f0e2", ZigZag(600, 900, 1300),
-            "tap icon f1fc", "answer Text", "draw drawingView 300,1500 500,1550", "tap icon f11c", "answer-text Kontrolle" })
+        foreach (var line in new[] { "tap icon f30c", "answer Freehand", "tap icon f0c8", "answer Blue", ZigZag(160, 600, 1000), "tap icon f0e2",
+            ZigZag(560, 560, 1290), ZigZag(820, 100, 450), ZigZag(820, 1400, 1800), "tap icon f1fc", "answer Text", "draw drawingView 200,1150 500,1150",
+            "tap icon f11c", "answer-text Kontrolle" })
             device.Send(line);
         Do(device, "tap icon f0c7", Listed);
 
         using var before = SKBitmap.Decode(seed);
         using var after = SKBitmap.Decode(File.ReadAllBytes(jpeg));
-        // The view's 1080 x 1848 px over the 200 x 150 picture.
-        Assert.True(Changed(before, after, 112, 74, 43, 31) > 20, "the stroke is missing");
-        Assert.True(Changed(before, after, 30, 17, 44, 31) < 2, "the undone stroke is there");
+        // The kept stroke, view rows 560-1290, is in picture rows 8-143; those above and below the picture are not in it.
+        var (first, last) = Rows(before, after, 104, 44);
+        Assert.InRange(first, 5, 11);
+        Assert.InRange(last, 138, 144);
+        Assert.True(Changed(before, after, 104, 10, 44, 130) > 20, "the stroke is missing");
+        Assert.True(Changed(before, after, 30, 15, 44, 74) < 2, "the undone stroke is there");
+        Assert.Equal((-1, -1), Rows(before, after, 153, 47));
+        Assert.True(Changed(before, after, 37, 105, 56, 20) > 5, "the text is missing");
     }
 
     [Fact]
@@ -84,7 +98,9 @@ public class DocumentViewersTests
         using var device = OpenDocuments();
         var screen = Do(device, "tap " + Eml, "Attachments: 1");
         var index = Path.Combine(device.DataFolder, "files/Email/Anfrage Fenster/index.html");
-        foreach (var text in new[] { "Anfrage Fenster Schulhaus Seewil", "<petra.suter@seewil.example>", "<anna.muster@musterbau.example>", "2024.04.16", "WebView \"file://" + index })
+        // Sent at 16:05 (+02:00), shown on a 24-hour clock in the device's time.
+        var sent = new DateTimeOffset(2024, 4, 16, 16, 5, 0, TimeSpan.FromHours(2)).LocalDateTime.ToString("yyyy.MM.dd HH:mm");
+        foreach (var text in new[] { "Anfrage Fenster Schulhaus Seewil", "<petra.suter@seewil.example>", "<anna.muster@musterbau.example>", sent, "WebView \"file://" + index })
             Assert.Contains(text, screen);
         Assert.Contains("<b>Pos. 221</b>", File.ReadAllText(index));
         device.Send("tap Fensterliste.csv");

@@ -269,7 +269,7 @@ namespace Android.Views
             {
                 Parent.RequestLayout();
             }
-            else if (_windowToken != null)
+            else if (_windowToken != null || Width > 0 || Height > 0)
             {
                 ScheduleRootLayout();
             }
@@ -291,6 +291,12 @@ namespace Android.Views
                 if (_windowToken != null && Parent == null)
                 {
                     LayoutAsRoot();
+                }
+                else if (Parent == null)
+                {
+                    // A view its holder laid out (a renderer on a page) is laid out again in its frame, as its parent would.
+                    Measure(MeasureSpec.MakeMeasureSpec(Width, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(Height, MeasureSpecMode.Exactly));
+                    Layout(Left, Top, Right, Bottom);
                 }
             });
         }
