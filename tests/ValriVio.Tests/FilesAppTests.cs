@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using SkiaSharp;
 using ValriVio.Tests.Device;
 using Xunit;
 
@@ -39,9 +40,14 @@ namespace ValriVio.Tests
             Assert.Contains(@"_display_name=""Fassade Süd.jpg""", device.Send(@"files ls root:projekte\24001\Fotos"));
             Assert.Contains(@"root:adressen\1006\Protokoll Bausitzung 1.txt", device.Send("files search root Protokoll"));
 
-            var thumb = Path.Combine(device.DataFolder, "..", "thumb.png");
-            device.Send($@"files thumb ""root:projekte\24001\Fotos\Fassade Süd.jpg"" ""{thumb}""");
-            Assert.True(new FileInfo(thumb).Length > 0);
+            // Asked twice, the second time from the device's image cache.
+            foreach (var name in new[] { "thumb1.png", "thumb2.png" })
+            {
+                var thumb = Path.Combine(device.DataFolder, "..", name);
+                device.Send($@"files thumb ""root:projekte\24001\Fotos\Fassade Süd.jpg"" ""{thumb}""");
+                using var picture = SKBitmap.Decode(thumb);
+                Assert.Equal((160, 200), (picture.Width, picture.Height));
+            }
 
             device.Send("tap menu");
             device.Send("tap Settings");

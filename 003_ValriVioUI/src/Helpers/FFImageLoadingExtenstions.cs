@@ -13,8 +13,8 @@ namespace ValriVio.UI.Helpers
     public static class FFImageLoadingExtenstions
     {
         /// <summary>
-        /// Returns the cached PNG path of a downsampled copy of filePath, or null if decoding,
-        /// saving or the two-second wait fails or the file is not on disk afterwards.
+        /// Returns the cached PNG path of a downsampled copy of filePath, made on the first call, or
+        /// null if decoding, saving or the two-second wait fails or the file is not on disk afterwards.
         /// </summary>
         public static async Task<string> GenerateThumbnailAsync(this IImageService self, string filePath, int reqWidth, int reqHeight)
         {
@@ -23,6 +23,10 @@ namespace ValriVio.UI.Helpers
             var diskCacheKey = self.Config.MD5Helper.MD5(filePath);
 
             var path = await self.Config.DiskCache.GetFilePathAsync(diskCacheKey);
+            if (File.Exists(path))
+            {
+                return path;
+            }
 
             try
             {
@@ -40,8 +44,7 @@ namespace ValriVio.UI.Helpers
                         tcs.TrySetCanceled();
                     });
 
-                    // The callback fires only when bytes are actually written, so an existing
-                    // entry relies on the timeout to end the wait.
+                    // The callback fires when the bytes are written; an existing entry was returned above.
                     await self.Config.DiskCache.AddToSavingQueueIfNotExistsAsync(diskCacheKey, ms.ToArray(), self.Config.DiskCacheDuration, () => tcs.TrySetResult(default(ValueTuple)));
 
                     await tcs.Task;

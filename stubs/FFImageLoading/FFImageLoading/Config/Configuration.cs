@@ -8,8 +8,8 @@ using FFImageLoading.Helpers;
 namespace FFImageLoading.Config
 {
     /// <summary>
-    /// The disk cache starts in a folder under the system's temporary folder; a host may set DiskCache
-    /// to a FolderDiskCache in the device's cache folder.
+    /// The disk cache starts in a folder under the system's temporary folder; on Android,
+    /// CachedImageRenderer.Init sets DiskCache to a FolderDiskCache in the app's cache folder.
     /// </summary>
     public class Configuration
     {
