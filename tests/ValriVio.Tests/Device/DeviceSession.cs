@@ -19,7 +19,7 @@ namespace ValriVio.Tests.Device
         static readonly string Root = FindRoot();
         static readonly string Config = AppContext.BaseDirectory.Contains("/Release/") ? "Release" : "Debug";
         readonly BlockingCollection<string> _lines = new BlockingCollection<string>();
-        readonly StringBuilder _transcript = new StringBuilder();
+        readonly StringBuilder _transcript = new StringBuilder(), _backendLog = new StringBuilder();
         readonly string _root;
         Process _backend, _device;
 
@@ -32,7 +32,22 @@ namespace ValriVio.Tests.Device
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            _backend = Run(Built("Backend"), "--urls " + BackendUrl + " --data \"" + BackendFolder + "\"", null, null);
+            StartBackend();
+        }
+
+        /// <summary>Stops the backend and starts it again on the same port over the same working folder, which it
+        /// reads anew (e.g. an edited server.json); like any restart it forgets its RestAPI sessions.</summary>
+        public void RestartBackend()
+        {
+            _backend.Kill(true);
+            _backend.WaitForExit();
+            _backend.Dispose();
+            StartBackend();
+        }
+
+        void StartBackend()
+        {
+            _backend = Run(Built("Backend"), "--urls " + BackendUrl + " --data \"" + BackendFolder + "\"", null, line => { lock (_backendLog) _backendLog.AppendLine(line); });
             for (var end = DateTime.UtcNow.AddSeconds(30); ; System.Threading.Thread.Sleep(100))
             {
                 try { using (new TcpClient("127.0.0.1", Port)) break; }
@@ -45,6 +60,9 @@ namespace ValriVio.Tests.Device
         /// <summary>The device's data folder (its HOME); the backend's working folder.</summary>
         public string DataFolder { get; }
         public string BackendFolder { get; }
+        /// <summary>The backend's output so far (across restarts): a line for each request it answered, e.g.
+        /// "18:41:50 POST /authentication/login -> 200" or "… GET /RestAPI /GetSessionID -> 200".</summary>
+        public string BackendLog { get { lock (_backendLog) return _backendLog.ToString(); } }
         /// <summary>The screen printed last.</summary>
         public string Screen { get; private set; }
 
