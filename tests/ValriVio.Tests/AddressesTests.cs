@@ -72,7 +72,7 @@ namespace ValriVio.Tests
             foreach (var value in new[] { "+41 44 820 11 00", "info@musterbau.example", "www.musterbau.example", "Industriestrasse 12" })
                 device.Send("tap " + value);
             var intents = device.Send("intents");
-            foreach (var intent in new[] { "DIAL tel:+41 44 820 11 00", "EMAIL=info@musterbau.example", "VIEW http://www.musterbau.example", "VIEW geo:0,0?q=Industriestrasse 12, Postfach 220, 8600 Dübendorf" })
+            foreach (var intent in new[] { "DIAL tel:+41 44 820 11 00", "EMAIL=info@musterbau.example", "VIEW http://www.musterbau.example", "VIEW geo:0,0?q=Industriestrasse%2012%2C%20Postfach%20220%2C%208600%20D%C3%BCbendorf" })
                 Assert.Contains(intent, intents);
         }
 

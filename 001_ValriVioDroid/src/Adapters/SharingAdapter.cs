@@ -195,7 +195,7 @@ namespace ValriVio.Droid.Adapters
         {
             // The 0,0 center with a q query asks the map app to search the text; newlines become
             // commas to keep the address on one line.
-            string geoUri = "geo:0,0?q=" + freeTextAddress.Replace("\n", ", ");
+            string geoUri = "geo:0,0?q=" + Uri.Encode(freeTextAddress.Replace("\n", ", "));
             var mapIntent = new Intent(Intent.ActionView, Uri.Parse(geoUri));
 
             if (mapIntent.ResolveActivity(Activity.PackageManager) == null)
