@@ -40,10 +40,10 @@ namespace ValriVio.Droid.Helpers.Helpers
 
                 // Typefaces are cached per family name for the life of the process. Two threads
                 // may both build one, and TryAdd keeps the first.
-                if (!_typefaceCache.TryGetValue(fontsource.FontFamily, out var typeface))  
+                if (!_typefaceCache.TryGetValue(fontsource.FontFamily ?? string.Empty, out var typeface))  
                 {  
                     typeface = FontExtensions.ToTypeFace(fontsource.FontFamily, FontAttributes.None);  
-                    _typefaceCache.TryAdd(fontsource.FontFamily, typeface);  
+                    _typefaceCache.TryAdd(fontsource.FontFamily ?? string.Empty, typeface);  
                 }  
 
                 paint.SetTypeface(typeface);  
