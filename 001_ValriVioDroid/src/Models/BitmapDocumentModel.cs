@@ -27,9 +27,9 @@ namespace ValriVio.Droid.Models
             try
             {
                 var stream = new MemoryStream();
-                // The image is compressed at JPEG quality 0, which is the lowest quality and gives
-                // the smallest file.
-                _bitmap.Compress(Bitmap.CompressFormat.Jpeg, 0, stream);
+                // The image is compressed at JPEG quality 100, which is the highest quality and keeps
+                // the document readable.
+                _bitmap.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
 
                 // The position is reset to 0 so readers start at the beginning rather than at the
                 // end of what was just written.
