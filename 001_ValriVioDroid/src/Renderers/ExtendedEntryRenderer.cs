@@ -143,9 +143,9 @@ namespace ValriVio.Droid.Renderers
         {
             if(ExtendedElement.HasClearButton)
             {
-                // AfterCount is the length of the replacing text in this one edit, not the total
-                // text length.
-                if(e.AfterCount != 0)
+                // The whole text decides, since AfterCount is only the length of the replacing
+                // text in this one edit.
+                if(!string.IsNullOrEmpty(Control.Text))
                 {
                     Control.SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, Resource.Drawable.Entry_Clear_Button,
                                                                             0);
