@@ -98,14 +98,16 @@ namespace ValriVio.Droid.Views
         {
             base.OnStart();
 
-            // The handler is attached in OnStart but detached only in OnDestroy. Because of that,
-            // a stop followed by a restart adds it a second time.
+            // The handler is attached in OnStart and detached in OnStop, so a stop followed by a
+            // restart attaches it only once.
             UserAuthService.AuthenticationChanged += OnUserAuthenticationChanged;
         }
 
         protected override void OnStop()
         {
             base.OnStop();
+
+            UserAuthService.AuthenticationChanged -= OnUserAuthenticationChanged;
 
         }
 
