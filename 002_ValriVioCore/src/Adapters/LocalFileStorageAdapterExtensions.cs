@@ -10,7 +10,7 @@ namespace ValriVio.Core.Adapters
         public static async Task ReplaceFileAsync(this ILocalFileStorageAdapter self, string filePath, Stream toWrite)
         {
             var tmp = await self.GetLocalFilePathAsync(LocalStorageDirectory.Temporary, Path.GetFileName(filePath) + ".tmp");
-            using (Stream outStream = File.Open(tmp, FileMode.OpenOrCreate, FileAccess.Write))
+            using (Stream outStream = File.Open(tmp, FileMode.Create, FileAccess.Write))
             {
                 toWrite.Seek(0, SeekOrigin.Begin);
                 await toWrite.CopyToAsync(outStream);
