@@ -128,7 +128,7 @@ namespace ValriVio.Core.Models.Repositories
         public virtual Task<IEnumerable<TEntity>> FindAsync(Expression<Func<TEntity, bool>> predicate)
         {
             // The expression is compiled on every call.
-            return ExecuteInContextAsync(() => Container.Where(predicate.Compile()));
+            return ExecuteInContextAsync(() => Container.Where(predicate.Compile()).ToList().AsEnumerable());
         }
 
         /// <inheritdoc />
@@ -146,7 +146,7 @@ namespace ValriVio.Core.Models.Repositories
         /// <inheritdoc />
         public virtual Task<IEnumerable<TEntity>> GetAllAsync()
         {
-            return ExecuteInContextAsync(() => Container.AsReadOnly().AsEnumerable());
+            return ExecuteInContextAsync(() => Container.ToList().AsReadOnly().AsEnumerable());
         }
 
         /// <inheritdoc />
