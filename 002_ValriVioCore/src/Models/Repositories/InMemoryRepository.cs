@@ -71,7 +71,7 @@ namespace ValriVio.Core.Models.Repositories
         {
             lock (Lock)
             {
-                return Container.Where(predicate.Compile());
+                return Container.Where(predicate.Compile()).ToList();
             }
         }
 
@@ -96,7 +96,7 @@ namespace ValriVio.Core.Models.Repositories
         {
             lock (Lock)
             {
-                return Container.AsReadOnly().AsEnumerable();
+                return Container.ToList().AsReadOnly().AsEnumerable();
             }
         }
 
