@@ -40,8 +40,8 @@ namespace ValriVio.Core.Models.Storage
             => self.Status == OfflineDocumentItemStatus.Deleted;
 
         /// <summary>
-        /// Created and Modified count as renamed only when NewDisplayName is non-empty. Unmodified
-        /// returns true and Deleted returns false. Any other status throws NotSupportedException.
+        /// Created, Modified and Unmodified count as renamed only when NewDisplayName is non-empty.
+        /// Deleted returns false. Any other status throws NotSupportedException.
         /// </summary>
         public static bool IsRenamed(this OfflineDocumentItemModel self)
         {
@@ -49,7 +49,7 @@ namespace ValriVio.Core.Models.Storage
             {
                 OfflineDocumentItemStatus.Created => !string.IsNullOrEmpty(self.NewDisplayName),
                 OfflineDocumentItemStatus.Modified => !string.IsNullOrEmpty(self.NewDisplayName),
-                OfflineDocumentItemStatus.Unmodified => true,
+                OfflineDocumentItemStatus.Unmodified => !string.IsNullOrEmpty(self.NewDisplayName),
                 OfflineDocumentItemStatus.Deleted => false,
                 _ => throw new NotSupportedException($"{self.Status} is not supported.")
             };
