@@ -451,7 +451,7 @@ namespace ValriVio.Core.Services.Addresses
 
                     foreach (var next in picturesResponse.Data)
                     {
-                        if (Path.GetFileNameWithoutExtension(next.Path) == itemName)
+                        if (Path.GetFileNameWithoutExtension(next.Path?.Replace('\\', '/')) == itemName)
                         {
                             // The download query gets the path with doubled backslashes, while the
                             // cache key below uses the path as listed.
