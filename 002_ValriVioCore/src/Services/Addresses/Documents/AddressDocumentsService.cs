@@ -278,10 +278,9 @@ namespace ValriVio.Core.Services.Addresses.Documents
                     _logger.LogInformation("Downloading '{0}', hash is '{1}'", remoteDocumentPath, remoteDocumentHash);
                     // Each remote path gets its own single-slot semaphore, so two downloads or
                     // hash checks of the same file never touch its local copy at once. The table
-                    // holds the entry only while the path string instance is alive; a different
-                    // string instance with equal text gets a separate semaphore, because the table
-                    // compares keys by reference.
-                    var semaphore = DocumentSemaphores.GetValue(remoteDocumentPath, _ => new SemaphoreSlim(1));
+                    // compares keys by reference, so the path is interned first and equal text
+                    // always maps to the same semaphore.
+                    var semaphore = DocumentSemaphores.GetValue(string.Intern(remoteDocumentPath), _ => new SemaphoreSlim(1));
                     await semaphore.WaitAsync();
                     try
                     {
@@ -412,7 +411,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
             {
                 try
                 {
-                    var semaphore = DocumentSemaphores.GetValue(remoteDocumentPath, _ => new SemaphoreSlim(1));
+                    var semaphore = DocumentSemaphores.GetValue(string.Intern(remoteDocumentPath), _ => new SemaphoreSlim(1));
                     await semaphore.WaitAsync();
                     try
                     {
@@ -626,11 +625,12 @@ namespace ValriVio.Core.Services.Addresses.Documents
                 {
                     return new ApiClientResponse<SaveDocumentResult, string>(editResult);
                 }
-                // Offline, the result stays StoredOffline, and the local write is what the later
-                // sync will upload.
+                // Offline, the document is flagged as modified, and the local write is what the
+                // later sync will upload.
                 if (!_connectivity.IsConnected()) 
                 {
-                    return new ApiClientResponse<SaveDocumentResult, string>(editResult);
+                    var offlineResult = await MarkDocumentAsModifiedOfflineAsync(remoteDocumentPath, cancellationToken);
+                    return new ApiClientResponse<SaveDocumentResult, string>(offlineResult);
                 }
                 var modifiedFilePath = await _storageService.GetLocalPathAsync(remoteDocumentPath);
                 var updateResult = await UpdateFileAsync(remoteDocumentPath, modifiedFilePath, cancellationToken);
