@@ -129,11 +129,21 @@ public sealed class DocumentsBrowserTests : IDisposable
         Assert.Contains("really want to delete", Menu("Notizen.txt", "Delete"));
         d.Send("answer Delete");
         Until(() => !Has("Notizen.txt"));
+        // A document added offline and uploaded since is deleted on the server as well.
         d.Send("network off");
-        Menu("Werkvertrag.docx", "Delete");
-        Step("answer Delete", "Deleted offline");
+        Add("Upload a file");
+        Step("pick " + Sample("b.txt"), "input=\"b\"");
+        Step("answer-text Bericht", "Document saved offline");
         d.Send("network wifi");
-        Until(() => !Has("Werkvertrag.docx"));
+        Until(() => Has("Bericht.txt"));
+        d.Send("network off");
+        foreach (var name in new[] { "Werkvertrag.docx", "Bericht.txt" })
+        {
+            Menu(name, "Delete");
+            Step("answer Delete", "Deleted offline");
+        }
+        d.Send("network wifi");
+        Until(() => !Has("Werkvertrag.docx") && !Has("Bericht.txt"));
     }
 
     [Fact]

@@ -390,14 +390,14 @@ namespace ValriVio.Core.Services.Addresses.Documents
                     return sqlite.InsertAsync(offline);
                 }, "MarkAsDeletedOfflineAsync");
             }
-            else if (offline.Status == OfflineDocumentItemStatus.Unspecified)
+            else if (offline.Status == OfflineDocumentItemStatus.Unspecified || (offline.Status == OfflineDocumentItemStatus.Created && offline.IsUploaded == false))
             {
                 await _database.RunInSQLiteContextAsync((sqlite) =>
                 {
                     return sqlite.DeleteAsync(offline);
                 }, "MarkAsDeletedOfflineAsync");
             }
-            else if (offline.Status == OfflineDocumentItemStatus.Modified)
+            else if (offline.Status == OfflineDocumentItemStatus.Modified || offline.Status == OfflineDocumentItemStatus.Created)
             {
                 offline.Status = OfflineDocumentItemStatus.Deleted;
                 offline.NewDisplayName = (string)null;
