@@ -60,10 +60,19 @@ namespace ValriVio.Core.Services.Addresses.Documents
             {
                 {"Action", "WebAPICALL"},
                 {"sFunctionName", "DOCS_FILE_RENAME"},
-                {"sInputData", "{\"fromfile\":\"" + fromPath + "\",\"tofile\":\"" + toPath + "\"}" }
+                {"sInputData", "{\"fromfile\":\"" + JsonEscape(fromPath) + "\",\"tofile\":\"" + JsonEscape(toPath) + "\"}" }
             };
 
             return query;
+        }
+
+        /// <summary>
+        /// Callers already double the backslashes (GetDoubleBackslashString), so only quotes are
+        /// escaped here.
+        /// </summary>
+        private static string JsonEscape(string value)
+        {
+            return value?.Replace("\"", "\\\"");
         }
 
         public SeldenorWebApiQuery GetDirectoryRenameQuery(string fromPath, string toPath)
