@@ -92,11 +92,11 @@ namespace ValriVio.Core.Services.Documents
                     {
                         /// Write it as a file
                         htmlBodyFilePath = await _localFileStorageAdapter.GetLocalFilePathAsync(LocalStorageDirectory.EmailCache, emlFileName, "index.html");
-                        // On Windows the body is written as ISO-8859-1. Elsewhere the
+                        // On Windows the body is written as UTF-8 with a byte order mark. Elsewhere the
                         // WriteAllTextAsync default, UTF-8, is used.
                         if (_deviceInfoAdapter.OSInfo.Type == OsType.Windows)
                         {
-                            await File.WriteAllTextAsync(htmlBodyFilePath, htmlBodyPart.Text, System.Text.Encoding.GetEncoding("ISO-8859-1"));
+                            await File.WriteAllTextAsync(htmlBodyFilePath, htmlBodyPart.Text, System.Text.Encoding.UTF8);
                         }
                         else
                         {
