@@ -45,6 +45,7 @@ namespace ValriVio.Tests
 
         [Theory]
         [InlineData("20.2.100", "The ValriVio version on the server is too old for this app.")]
+        [InlineData("20.1.500", "The ValriVio version on the server is too old for this app.")]
         [InlineData("20.2.177", "You have no license for this app.")]
         public void ServerVersion_BelowTwentyTwoBuild177Refused_OtherwiseOnToLicenceCheck(string version, string message)
         {

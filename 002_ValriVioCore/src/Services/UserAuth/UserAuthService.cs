@@ -300,7 +300,7 @@ namespace ValriVio.Core.Services.UserAuth
 
         /// <summary>
         /// Develop builds always pass. Otherwise the server must be at least version 20.2.177: any
-        /// major above 20 passes, and with major 20 any minor other than 2 passes.
+        /// major above 20 passes, and with major 20 any minor above 2 passes.
         /// </summary>
         private async Task<bool> IsServerVersionValidAsync(LoginResponseModel model)
         {
@@ -330,7 +330,7 @@ namespace ValriVio.Core.Services.UserAuth
 
             if (response.Version.Minor != 2)
             {
-                return true;
+                return response.Version.Minor > 2;
             }
 
             return response.Version.Build >= 177;
