@@ -185,6 +185,9 @@ namespace ValriVio.Core.ViewModels.Addresses
             {
                 // Mirrors the detail's offline flag into the matching list row so both show the
                 // same state.
+                if (ListViewModel.DisplayedContacts == null)
+                    return;
+
                 var item = ListViewModel.DisplayedContacts.FirstOrDefault(next => next.Model.IsAddressEqual(DetailsViewModel.Model));
                 if (item != null)
                     item.IsOfflineEnabled = DetailsViewModel.IsOfflineEnabled;
