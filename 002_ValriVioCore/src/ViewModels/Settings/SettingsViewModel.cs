@@ -204,9 +204,15 @@ namespace ValriVio.Core.ViewModels.Settings
             // incoming messages about being inactive, and it'll force unwanted
             // backgorund syncing.
             Dialogs.ShowLoading(Resources["SettingsPageDialogLoggingOut"]);
-            // Run on a worker thread while the loading dialog stays on screen.
-            await Task.Run(() => _userAuthService.LogOutAsync());
-            Dialogs.HideLoading();
+            try
+            {
+                // Run on a worker thread while the loading dialog stays on screen.
+                await Task.Run(() => _userAuthService.LogOutAsync());
+            }
+            finally
+            {
+                Dialogs.HideLoading();
+            }
 
             // Login opens with no reason, so no alert is shown.
             await NavigateAsync<LoginViewModel>();
@@ -233,10 +239,16 @@ namespace ValriVio.Core.ViewModels.Settings
                 return;
             }
 
-            // If cleaning throws, HideLoading is skipped and the loading dialog stays on screen.
+            // The loading dialog is hidden even if cleaning throws.
             Dialogs.ShowLoading(Resources["SettingsPageDialogCleaning"]);
-            await _documentsService.CleanDownloadsCacheAsync();
-            Dialogs.HideLoading();
+            try
+            {
+                await _documentsService.CleanDownloadsCacheAsync();
+            }
+            finally
+            {
+                Dialogs.HideLoading();
+            }
         }
 
         private Task StartSupportSessionAsync() => this.StartSupportSessionAsync(_zohoAssistAdapter, _settingsAdapter);
