@@ -47,7 +47,7 @@ namespace ValriVio.UI.Pages.Addresses
         
         /// <summary>
         /// Detaches from the previous view model first, so an old address can no longer redraw this
-        /// map. The map is also hidden and cleared until the new details arrive, so the previous
+        /// map. The map is also hidden and cleared before it is drawn for the new details, so the previous
         /// address's image never shows under the new one.
         /// </summary>
         protected override void OnBindingContextChanged()
@@ -66,6 +66,7 @@ namespace ValriVio.UI.Pages.Addresses
                 
                 cachedImageAddress.IsVisible = false;
                 cachedImageAddress.Source = null;
+                InvalidateMapUri();
             }
             base.OnBindingContextChanged();
         }
@@ -107,7 +108,7 @@ namespace ValriVio.UI.Pages.Addresses
         
         private void InvalidateMapUri()
         {
-            var locationItem = ViewModel.Details
+            var locationItem = ViewModel?.Details
                 ?.FirstOrDefault(next => next.Type == AddressDetailItemType.Address);
             // Without a location value there is nothing to centre on, so the map is hidden.
             if (locationItem?.Value == null)
