@@ -102,9 +102,9 @@ namespace ValriVio.UI.Pages.Addresses
                 // The grid itself is the command parameter, so SelectItemCommand receives the
                 // tapped row view rather than its data item.
                 var tapGestureRecognizer = new TapGestureRecognizer { CommandParameter = grid };
-                // The path starts at the row's BindingContext, which the template binding below
-                // points at the row item, so the item type must expose this command.
-                tapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, $"BindingContext.{nameof(AddressesListViewModel.SelectItemCommand)}");
+                // The path starts at this view's BindingContext, the view model, rather than the
+                // row item that the template binding below sets on each row.
+                tapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, new Binding($"BindingContext.{nameof(AddressesListViewModel.SelectItemCommand)}", source: this));
                 grid.GestureRecognizers.Add(tapGestureRecognizer);
 
                 return grid;
