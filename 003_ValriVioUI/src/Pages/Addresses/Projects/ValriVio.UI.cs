@@ -29,7 +29,7 @@ namespace ValriVio.UI.Pages.Addresses.Projects
                 // The icon column stays 28 units wide to match the label's width request, so every
                 // row's text starts at the same offset.
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(28) });
-                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
 
                 var typeIconLabel = new Label();
                 Grid.SetRow(typeIconLabel, 0);
