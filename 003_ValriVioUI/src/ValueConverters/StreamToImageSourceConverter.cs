@@ -10,14 +10,17 @@ namespace ValriVio.UI.ValueConverters
     public class StreamToImageSourceConverter : IValueConverter
     {
         /// <summary>
-        /// The factory lambda hands back the same stream each time it runs, so a second read starts
-        /// wherever the previous read left its position.
+        /// The factory lambda hands back a fresh stream over the copied bytes each time it runs, so
+        /// every read starts from the beginning.
         /// </summary>
         public object Convert( object value , Type targetType , object parameter , CultureInfo culture )
         {
             if(value is Stream stream)
             {
-                return ImageSource.FromStream( () => stream );
+                var buffer = new MemoryStream();
+                stream.CopyTo( buffer );
+                var bytes = buffer.ToArray();
+                return ImageSource.FromStream( () => new MemoryStream( bytes ) );
             }
             // Any non-Stream value, null included, gives a null source.
             return null;
