@@ -41,9 +41,17 @@ namespace Seldenor.DrawingView.Android.ColorPicker
                 throw new NotSupportedException("It's not allowed to open two or more color pickers at the same time");
             _taskCompletionSource = new TaskCompletionSource<Color?>();
 
-            var cp = ColorPickerDialog.NewBuilder().SetColor(defaultColor).Create();
-            cp.SetColorPickerDialogListener(this);
-            cp.Show(Activity.FragmentManager, nameof(ColorPickerImplementation));
+            try
+            {
+                var cp = ColorPickerDialog.NewBuilder().SetColor(defaultColor).Create();
+                cp.SetColorPickerDialogListener(this);
+                cp.Show(Activity.FragmentManager, nameof(ColorPickerImplementation));
+            }
+            catch
+            {
+                _taskCompletionSource = null;
+                throw;
+            }
 
             return _taskCompletionSource.Task;
         }
