@@ -154,8 +154,8 @@ namespace Seldenor.DrawingView.Android
                 oldElement.JpegSaveInvoker = null;
             }
 
-            // The native views are built only once; a later element change reuses them and does
-            // not reassign JpegSaveInvoker.
+            // The native views are built only once; a later element change reuses them and
+            // rewires the new element.
             if (e.OldElement == null && Control == null)
             {
                 ToolButton = CreateButton();
@@ -208,6 +208,13 @@ namespace Seldenor.DrawingView.Android
                 UpdateDrawingColor(Color.Black);
                 UpdateBusyState();
                 
+                e.NewElement.JpegSaveInvoker = SaveIntoJpegAsync;
+            }
+            else if (e.NewElement != null)
+            {
+                UpdateTintColor();
+                UpdateImage();
+                UpdateBusyState();
                 e.NewElement.JpegSaveInvoker = SaveIntoJpegAsync;
             }
         }
