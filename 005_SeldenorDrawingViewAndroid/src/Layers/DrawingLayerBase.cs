@@ -122,8 +122,15 @@ namespace Seldenor.DrawingView.Android.Layers
             float scaleHorizontal = value.Width() / oldFrame.Width();
             float scaleVertical = value.Height() / oldFrame.Height();
 
-            StartPoint = new PointF(StartPoint.X * scaleHorizontal, StartPoint.Y * scaleVertical);
-            EndPoint = new PointF(EndPoint.X * scaleHorizontal, EndPoint.Y * scaleVertical);
+            if (StartPoint != null)
+            {
+                StartPoint = new PointF(StartPoint.X * scaleHorizontal, StartPoint.Y * scaleVertical);
+            }
+
+            if (EndPoint != null)
+            {
+                EndPoint = new PointF(EndPoint.X * scaleHorizontal, EndPoint.Y * scaleVertical);
+            }
 
             // Every history entry is rescaled as well, so undo returns to positions that match the
             // new frame.
