@@ -59,14 +59,14 @@ public class DocumentViewersTests
         // The 200 x 150 picture fills the view's 1080 px width: 810 px high from row 519 of its 1848, 5.4 px a pixel.
         Do(device, "tap Baustelle Seewil.jpg", "modal: DrawingPage");
         foreach (var line in new[] { "tap icon f30c", "answer Freehand", "tap icon f0c8", "answer Blue", ZigZag(160, 600, 1000), "tap icon f0e2",
-            ZigZag(560, 560, 1290), ZigZag(820, 100, 450), ZigZag(820, 1400, 1800), "tap icon f1fc", "answer Text", "draw drawingView 200,1150 500,1150",
+            ZigZag(560, 560, 1290), "draw drawingView 560,560 760,560", "tap icon f0e2", ZigZag(820, 100, 450), ZigZag(820, 1400, 1800), "tap icon f1fc", "answer Text", "draw drawingView 200,1150 500,1150",
             "tap icon f11c", "answer-text Kontrolle" })
             device.Send(line);
         Do(device, "tap icon f0c7", Listed);
 
         using var before = SKBitmap.Decode(seed);
         using var after = SKBitmap.Decode(File.ReadAllBytes(jpeg));
-        // The kept stroke, view rows 560-1290, is in picture rows 8-143; those above and below the picture are not in it.
+        // The kept stroke, view rows 560-1290, dragged aside and put back by undo, is in picture rows 8-143; those above and below the picture are not in it.
         var (first, last) = Rows(before, after, 104, 44);
         Assert.InRange(first, 5, 11);
         Assert.InRange(last, 138, 144);

@@ -78,9 +78,9 @@ namespace Seldenor.DrawingView.Android.Layers
                 EndPoint = entry.EndPoint;
 
                 HistoryArray.RemoveAt(HistoryArray.Count - 1);
-                // Offsets the path and points by the vector from the restored start to the
-                // restored end.
-                MoveExistingGraffiti(StartPoint, EndPoint);
+                // Offsets the path and points by the vector from the current first point to the
+                // restored start.
+                MoveExistingGraffiti(PointArray[0], StartPoint);
 
                 return false;
             }
@@ -214,10 +214,10 @@ namespace Seldenor.DrawingView.Android.Layers
                 list.Add(moved);
             }
 
-            // These are read from the list before it is replaced, so they hold the positions from
-            // before the move.
-            StartPoint = PointArray.First();
-            EndPoint = PointArray.Last();
+            // These are read from the moved list, so they hold the positions from
+            // after the move.
+            StartPoint = list.First();
+            EndPoint = list.Last();
 
             PointArray = list;
         }
