@@ -579,7 +579,7 @@ namespace ValriVio.Core.Services.Addresses
             {
                 rvalue.Add
                 (
-                    (AddressDetailItemViewModel)_viewModelLoader.LoadViewModel(new MvxViewModelRequest<AddressDetailItemViewModel>(), new AddressDetailItemViewModel.InData(title, type, value, null), (IMvxBundle)null, (IMvxNavigateEventArgs)null)
+                    (AddressDetailItemViewModel)_viewModelLoader.LoadViewModel(new MvxViewModelRequest<AddressDetailItemViewModel>(), new AddressDetailItemViewModel.InData(title, type, value, null), null, null)
                 );
             }
         }
@@ -721,7 +721,7 @@ namespace ValriVio.Core.Services.Addresses
                         (
                             next =>
                             {
-                                return (AddressDetailPersonViewModel)_viewModelLoader.LoadViewModel(new MvxViewModelRequest<AddressDetailPersonViewModel>(), next, (IMvxBundle)null, (IMvxNavigateEventArgs)null);
+                                return (AddressDetailPersonViewModel)_viewModelLoader.LoadViewModel(new MvxViewModelRequest<AddressDetailPersonViewModel>(), next, null, null);
                             }
                         )
                         .ToList()
@@ -772,7 +772,7 @@ namespace ValriVio.Core.Services.Addresses
                         (
                             next =>
                             {
-                                return (AddressDetailMainContactViewModel)_viewModelLoader.LoadViewModel(new MvxViewModelRequest<AddressDetailMainContactViewModel>(), next, (IMvxBundle)null, (IMvxNavigateEventArgs)null);
+                                return (AddressDetailMainContactViewModel)_viewModelLoader.LoadViewModel(new MvxViewModelRequest<AddressDetailMainContactViewModel>(), next, null, null);
                             }
                         )
                         .ToList()
@@ -878,8 +878,8 @@ namespace ValriVio.Core.Services.Addresses
                                         controlNumberTitle,
                                         next.GetStatusValue(_projectsRepository.Schema)
                                     ),
-                                    (IMvxBundle)null,
-                                    (IMvxNavigateEventArgs)null
+                                    null,
+                                    null
                                 );
                             }
                         )

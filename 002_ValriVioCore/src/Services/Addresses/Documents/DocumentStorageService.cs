@@ -178,7 +178,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
                 ChangeDateTime = fileInfo == null ? DateTime.Now : fileInfo.LastWriteTime,
                 Access = AccessType.Modify,
                 Hash = _hashService.GetFileHash(localPath),
-                Items = (IList<AddressDocumentModel>)null
+                Items = null
             };
         }
 
@@ -210,7 +210,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
                 ChangeDateTime = fileInfo == null ? DateTime.Now : fileInfo.LastWriteTime,
                 Access = AccessType.Modify,
                 Hash = _hashService.GetFileHash(localPath),
-                Items = (IList<AddressDocumentModel>)null
+                Items = null
             };
         }
 
@@ -256,7 +256,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
                         RemotePath = remotePath,
                         IsUploaded = false,
                         Status = OfflineDocumentItemStatus.Modified,
-                        NewDisplayName = (string)null
+                        NewDisplayName = null
                     };
                     return await sqlite.InsertOrReplaceAsync(r);
                 }
@@ -264,7 +264,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
                 {
                     offline.IsUploaded = false;
                     offline.Status = OfflineDocumentItemStatus.Modified;
-                    offline.NewDisplayName = (string)null;
+                    offline.NewDisplayName = null;
                     return await sqlite.UpdateAsync(offline);
                 }
                 else if (offline.Status == OfflineDocumentItemStatus.Unmodified)
@@ -383,7 +383,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
                     RemotePath = remotePath,
                     IsUploaded = false,
                     Status = OfflineDocumentItemStatus.Deleted,
-                    NewDisplayName = (string)null
+                    NewDisplayName = null
                 };
                 await _database.RunInSQLiteContextAsync((sqlite) =>
                 {
@@ -400,7 +400,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
             else if (offline.Status == OfflineDocumentItemStatus.Modified || offline.Status == OfflineDocumentItemStatus.Created)
             {
                 offline.Status = OfflineDocumentItemStatus.Deleted;
-                offline.NewDisplayName = (string)null;
+                offline.NewDisplayName = null;
                 offline.IsUploaded = false;
                 await _database.RunInSQLiteContextAsync((sqlite) =>
                 {
@@ -410,7 +410,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
             else if (offline.Status == OfflineDocumentItemStatus.Unmodified)
             {
                 offline.Status = OfflineDocumentItemStatus.Deleted;
-                offline.NewDisplayName = (string)null;
+                offline.NewDisplayName = null;
                 offline.IsUploaded = false;
                 await _database.RunInSQLiteContextAsync((sqlite) =>
                 {
@@ -453,7 +453,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
         {
             if (model == null)
                 throw new ArgumentNullException("model");
-            _logger.LogDebug("OpenRead requested: {0}", (object)model.RemotePath);
+            _logger.LogDebug("OpenRead requested: {0}", model.RemotePath);
             // Throws if the file is not cached. The caller owns and must dispose the returned
             // stream.
             return System.IO.File.OpenRead(await BuildLocalPathAsync(model.RemotePath));
@@ -466,7 +466,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
                 throw new ArgumentNullException("model");
             string localPath = await BuildLocalPathAsync(model.RemotePath);
             // Same fallback as when writing: a missing file gives size 0 and the current time.
-            System.IO.FileInfo fileInfo = System.IO.File.Exists(localPath) ? new System.IO.FileInfo(localPath) : (System.IO.FileInfo)null;
+            System.IO.FileInfo fileInfo = System.IO.File.Exists(localPath) ? new System.IO.FileInfo(localPath) : null;
             return new AddressDocumentModel()
             {
                 DisplayName = model.GetDisplayedName(),
@@ -536,7 +536,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
             var userId = _database.DatabaseUserId;
             var domain = _database.DatabaseDomain;
             string localPath = await BuildLocalPathAsync(model.RemotePath);
-            System.IO.FileInfo info = System.IO.File.Exists(localPath) ? new System.IO.FileInfo(localPath) : (System.IO.FileInfo)null;
+            System.IO.FileInfo info = System.IO.File.Exists(localPath) ? new System.IO.FileInfo(localPath) : null;
             // A null or empty NewDisplayName means not renamed. Otherwise the entry is listed
             // under the renamed path and name, while ParentPath is still taken from the original
             // path.
