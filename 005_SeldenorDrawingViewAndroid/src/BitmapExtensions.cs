@@ -123,7 +123,7 @@ namespace Seldenor.DrawingView.Android
 			{
 				// Falls back to 100MiB when the property is missing or not a number. The result is
 				// never below 100MiB.
-				return (int) 100 * 1024 * 1024;
+				return 100 * 1024 * 1024;
 			}
 
 			return Math.Max(size, 100 * 1024 * 1024);

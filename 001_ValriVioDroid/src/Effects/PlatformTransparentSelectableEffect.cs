@@ -41,7 +41,7 @@ namespace ValriVio.Droid.Effects
         /// <summary>
         /// Falls back to the container when the effect has no control of its own.
         /// </summary>
-        private View NativeView => (View)Control ?? Container;
+        private View NativeView => Control ?? Container;
 
         public PlatformTransparentSelectableEffect()
         {

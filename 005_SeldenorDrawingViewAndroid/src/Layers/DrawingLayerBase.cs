@@ -88,7 +88,7 @@ namespace Seldenor.DrawingView.Android.Layers
             Paint = CreatePaint(color);
             // The touch tolerance is converted from dp once, so hit tests compare pixel distances
             // on any screen density.
-            DrawingBuffer = ((int)_DRAWING_BUFFER).DpToPixels();
+            DrawingBuffer = _DRAWING_BUFFER.DpToPixels();
             HistoryArray = new List<HistoryEntry>();
         }
 

@@ -211,7 +211,7 @@ namespace ValriVio.UI.Pages.Addresses
             {
                 // On phones only the left and right safe-area insets are applied, keeping content
                 // clear of side cutouts in landscape.
-                var insets = ((ViewModelBase)ViewModel).DeviceInfoAdapter.SafeAreaInsets;
+                var insets = ViewModel.DeviceInfoAdapter.SafeAreaInsets;
                 gridContainer.Padding = new Thickness(insets.Left, 0, insets.Right, 0);
             }
 
