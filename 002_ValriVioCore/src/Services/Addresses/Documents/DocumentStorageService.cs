@@ -355,10 +355,6 @@ namespace ValriVio.Core.Services.Addresses.Documents
                     return sqlite.UpdateAsync(offline);
                 }, "MarkAsRenamedOfflineAsync");
             }
-            else
-            {
-                OfflineDocumentItemStatus status = offline.Status;
-            }
             // The provider listing is refreshed even when no row was written, and the method
             // always returns true.
             await ModifyOfflineProviderDocumentAsync(offline);
@@ -416,10 +412,6 @@ namespace ValriVio.Core.Services.Addresses.Documents
                 {
                     return sqlite.UpdateAsync(offline);
                 }, "MarkAsDeletedOfflineAsync");
-            }
-            else
-            {
-                OfflineDocumentItemStatus status = offline.Status;
             }
             // The cached file and the provider entry are removed in every branch, after the
             // database row is handled.
