@@ -108,8 +108,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
         {
             var userId = _database.DatabaseUserId;
             var domain = _database.DatabaseDomain;
-            var documentItemModels = await sqlite.Table<OfflineDocumentItemModel>().Where(next => next.SeldenorUserId == userId && next.SeldenorDomain == domain && next.IsUploaded == false).ToListAsync();
-            return documentItemModels;
+            return await sqlite.Table<OfflineDocumentItemModel>().Where(next => next.SeldenorUserId == userId && next.SeldenorDomain == domain && next.IsUploaded == false).ToListAsync();
         }, "GetOfflineDocumentsAsync");
 
         public async Task<IList<OfflineDocumentItemModel>> GetOfflineDocumentsAsync(
@@ -233,8 +232,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
         {
             if (remotePath == null)
                 throw new ArgumentNullException("remotePath");
-            bool flag = await HasLocalFileAsync(remotePath);
-            if (!flag)
+            if (!await HasLocalFileAsync(remotePath))
                 return false;
 
             OfflineDocumentItemModel r = null;
@@ -475,14 +473,13 @@ namespace ValriVio.Core.Services.Addresses.Documents
         {
             if (remotePath == null)
                 throw new ArgumentNullException("remotePath");
-            OfflineDocumentItemModel offline = await _database.RunInSQLiteContextAsync((sqlite) =>
+            return await _database.RunInSQLiteContextAsync((sqlite) =>
             {
                 var userId = _database.DatabaseUserId;
                 var domain = _database.DatabaseDomain;
                 // Only a change still waiting for upload is returned. An uploaded row gives null.
                 return sqlite.Table<OfflineDocumentItemModel>().Where(next => next.SeldenorUserId == userId && next.SeldenorDomain == domain && next.IsUploaded == false && next.RemotePath == remotePath).FirstOrDefaultAsync();
             }, "GetOfflineDocumentAsync");
-            return offline;
         }
 
         public async Task<bool> MarkLocalFileRenamedAsync(string remotePath, string renamed)

@@ -109,9 +109,7 @@ namespace ValriVio.Core.Services.Addresses.Projects
                 {
                     var apiResponse = 
                         await _apiCacheService.GetFromCacheAsync<SeldenorWebApiResponseModel>("GetAllProjects", null);
-                    var rvalue = await ProcessAllProjectsAsync(apiResponse, cancellationToken);
-
-                    return rvalue;
+                    return await ProcessAllProjectsAsync(apiResponse, cancellationToken);
                 }
                 catch (Exception e)
                 {
