@@ -10,7 +10,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
     public static class AccessType
     {
         /// <summary>
-        /// Full access, as for an entry created in the app (CreateNewDirectoryAsync uses 0 too).
+        /// Full access, as for an entry created in the app (CreateNewDirectoryAsync uses it too).
         /// </summary>
         public const int Modify = 0;
     }

@@ -501,7 +501,7 @@ namespace ValriVio.Core.Services.Addresses.Documents
                         Size = 0,
                         ChangeDateTime = DateTime.Now,
                         Hash = null,
-                        Access = 0,
+                        Access = AccessType.Modify,
                         Items = new List<AddressDocumentModel>(0)
                     }), null, null)));
             }
