@@ -35,11 +35,11 @@ namespace ValriVio.Droid.Adapters
         /// The low four bits of ScreenLayout hold the size class; 3 and above means large or
         /// xlarge, which is treated as tablet.
         /// </summary>
-        private bool IsTablet => ((int)Resources.Configuration.ScreenLayout & 15) >= 3;
+        private bool IsTablet => ((int)Resources.Configuration.ScreenLayout & (int)ScreenLayout.SizeMask) >= (int)ScreenLayout.SizeLarge;
 
         private bool IsSmartphone => !IsTablet;
 
-        private bool IsJellyBeanMr1 => (int)Build.VERSION.SdkInt >= 17;
+        private bool IsJellyBeanMr1 => (int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.JellyBeanMr1;
 
         private void CalculateScreenSize()
         {

@@ -230,7 +230,7 @@ namespace ValriVio.Droid.Adapters
 
             // From API 29 the file is registered in MediaStore Downloads, which needs no storage
             // permission; older versions write directly to the public Downloads folder.
-            if ((int)Build.VERSION.SdkInt >= 29)
+            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Q)
             {
                 ContentValues values = new ContentValues();
                 values.Put(MediaStore.IMediaColumns.DisplayName, fileName);
@@ -272,7 +272,7 @@ namespace ValriVio.Droid.Adapters
             intent.SetDataAndType(Uri.Parse(systemUri), mimeType);
 
             // Write access is granted only on API 21 and below; newer versions grant read only.
-            if ((int)Build.VERSION.SdkInt <= 21)
+            if ((int)Build.VERSION.SdkInt <= (int)BuildVersionCodes.Lollipop)
             {
                 intent.AddFlags(ActivityFlags.GrantReadUriPermission | ActivityFlags.GrantWriteUriPermission);
             }
