@@ -36,25 +36,25 @@ namespace ValriVio.UI.Views
 
         static void OnIsVisibleChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
-            var intense = bindable as ExtendedToolbarItem;
+            var toolbarItem = bindable as ExtendedToolbarItem;
             var newVisible = (bool)newvalue;
             // Before the item has a page, the change is only stored. Attaching the item later does
             // not reapply it.
-            if (intense.ParentPage == null) return;
+            if (toolbarItem.ParentPage == null) return;
 
-            var items = intense.ParentPage.ToolbarItems;
+            var items = toolbarItem.ParentPage.ToolbarItems;
 
             // The list edit is posted to the main thread. The Contains checks prevent duplicate
             // adds and removal of absent items, even when several toggles are queued.
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (newVisible && !items.Contains(intense))
+                if (newVisible && !items.Contains(toolbarItem))
                 {
-                    items.Add(intense);
+                    items.Add(toolbarItem);
                 }
-                else if (!newVisible && items.Contains(intense))
+                else if (!newVisible && items.Contains(toolbarItem))
                 {
-                    items.Remove(intense);
+                    items.Remove(toolbarItem);
                 }
             });
         }

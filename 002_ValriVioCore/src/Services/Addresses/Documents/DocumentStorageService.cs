@@ -60,8 +60,8 @@ namespace ValriVio.Core.Services.Addresses.Documents
             if (remotePath == null)
                 throw new ArgumentNullException("remotePath");
 
-            string pathAsync = await BuildLocalPathAsync(remotePath);
-            await _localFileStorageAdapter.DeleteAsync(pathAsync);
+            string localPath = await BuildLocalPathAsync(remotePath);
+            await _localFileStorageAdapter.DeleteAsync(localPath);
         }
 
         public Task<bool> IsModifiedAsync(string remotePath) => _database.RunInSQLiteContextAsync(async sqlite =>
@@ -217,8 +217,8 @@ namespace ValriVio.Core.Services.Addresses.Documents
         {
             if (remotePath == null)
                 throw new ArgumentNullException("remotePath");
-            string pathAsync = await BuildLocalPathAsync(remotePath);
-            return OpenWrite(pathAsync);
+            string localPath = await BuildLocalPathAsync(remotePath);
+            return OpenWrite(localPath);
         }
 
         /// <summary>

@@ -140,9 +140,9 @@ namespace ValriVio.UI.Pages.Addresses.Projects
                 if (args.NewItems == null || args.NewItems.Count == 0)
                     return;
 
-                var selectedType = listView.SelectedItem as ProjectItemViewModel;
-                if (selectedType != null)
-                    ViewModel.SelectedItem = selectedType;
+                var selectedProject = listView.SelectedItem as ProjectItemViewModel;
+                if (selectedProject != null)
+                    ViewModel.SelectedItem = selectedProject;
             }
             else if (args.Action == NotifyCollectionChangedAction.Remove)
             {
