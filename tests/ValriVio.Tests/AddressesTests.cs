@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ValriVio.Tests
 {
-    /// <summary>The address jobs (14-18), run behind the stored sign-in as a user runs them.</summary>
+    /// <summary>The address jobs, run behind the stored sign-in as a user runs them.</summary>
     public class AddressesTests
     {
         const string Company = "Muster Bau AG", Loaded = "Label \"Address\"";

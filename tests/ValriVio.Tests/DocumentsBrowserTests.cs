@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ValriVio.Tests;
 
-/// <summary>Documents browser jobs (7, 21, 26-32) on Muster Bau AG's documents, behind the stored sign-in.</summary>
+/// <summary>Documents browser jobs on Muster Bau AG's documents, behind the stored sign-in.</summary>
 public sealed class DocumentsBrowserTests : IDisposable
 {
     readonly DeviceSession d = new DeviceSession().SignedInAs("amuster", "MUSTERBAU");
@@ -37,7 +37,7 @@ public sealed class DocumentsBrowserTests : IDisposable
     string Sample(string name) { var p = Path.Combine(d.DataFolder, "..", name); File.Copy(Tree("Baustelle Seewil.jpg"), p); return p; }
 
     [Fact]
-    public void Job21_Browse()
+    public void Browse()
     {
         Step("tap Korrespondenz", "2024 | Changed on:");
         Step("tap 2024", "Brief Gemeinde.txt");
@@ -49,7 +49,7 @@ public sealed class DocumentsBrowserTests : IDisposable
     }
 
     [Fact]
-    public void Job26_Download()
+    public void Download()
     {
         Menu("Notizen.txt", "Download");
         Until(() => d.Send("intents").Contains("VIEW content://media/"));
@@ -57,7 +57,7 @@ public sealed class DocumentsBrowserTests : IDisposable
     }
 
     [Fact]
-    public void Job27_NewFolder()
+    public void NewFolder()
     {
         Add("New folder");
         foreach (var (name, rule) in new[] { ("", "not be empty"), ("a?b", "not contain"), ("CON", "reserved"), (new string('x', 253), "longer than 252"), ("Notizen", "already exists") })
@@ -69,7 +69,7 @@ public sealed class DocumentsBrowserTests : IDisposable
     }
 
     [Fact]
-    public void Job28_Upload()
+    public void Upload()
     {
         Add("Take a photo");
         Step("pick " + Sample("IMG_1.jpg"), "input=\"IMG_1\"");
@@ -85,7 +85,7 @@ public sealed class DocumentsBrowserTests : IDisposable
     }
 
     [Fact]
-    public void Job29_BatchRename()
+    public void BatchRename()
     {
         Add("Upload several images");
         Step("pick " + Sample("a.jpg") + "|" + Sample("b.jpg") + "|" + Sample("c.jpg"), "Name the images");
@@ -96,7 +96,7 @@ public sealed class DocumentsBrowserTests : IDisposable
     }
 
     [Fact]
-    public void Job30_NewDocument()
+    public void NewDocument()
     {
         Assert.Contains("You need Microsoft Word", Add("New Word document"));
         d.Send("answer Open Google Play");
@@ -109,7 +109,7 @@ public sealed class DocumentsBrowserTests : IDisposable
     }
 
     [Fact]
-    public void Job31_Rename()
+    public void Rename()
     {
         Assert.Contains("input=\"Notizen\"", Menu("Notizen.txt", "Rename"));
         Assert.Contains("already exists", d.Send("answer-text Werkvertrag"));
@@ -124,7 +124,7 @@ public sealed class DocumentsBrowserTests : IDisposable
     }
 
     [Fact]
-    public void Job32_Delete()
+    public void Delete()
     {
         Assert.Contains("really want to delete", Menu("Notizen.txt", "Delete"));
         d.Send("answer Delete");
@@ -147,7 +147,7 @@ public sealed class DocumentsBrowserTests : IDisposable
     }
 
     [Fact]
-    public void Job7_Drop()
+    public void Drop()
     {
         Step("tap Pläne", "Grundriss EG.pdf");
         Step("drop \"Grundriss EG.pdf\" " + Sample("s.txt") + "|" + Sample("p.jpg"), "input=\"s\"");

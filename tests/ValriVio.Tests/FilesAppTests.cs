@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ValriVio.Tests
 {
-    /// <summary>The system's Files app on the app's DocumentsProvider (jobs 5 and 6), behind the stored sign-in.</summary>
+    /// <summary>The system's Files app on the app's DocumentsProvider, behind the stored sign-in.</summary>
     public class FilesAppTests
     {
         /// <summary>Opens an address or project of the list shown as a user does and turns its offline toggle on (the header's download icon).</summary>

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ValriVio.Tests
 {
-    /// <summary>The main page behind a stored sign-in: start, sections, domain change, remote support (jobs 1, 11, 12, 13).</summary>
+    /// <summary>The main page behind a stored sign-in: start, sections, domain change, remote support.</summary>
     public class MainShellTests
     {
         static string PrefsPath(DeviceSession device) => Path.Combine(device.DataFolder, ".local", "share", "shared_prefs", "default.json");

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ValriVio.Tests
 {
-    /// <summary>The Projects section behind the stored sign-in (jobs 19 and 20), as a user runs it.</summary>
+    /// <summary>The Projects section behind the stored sign-in, as a user runs it.</summary>
     public class ProjectsTests
     {
         [Fact]

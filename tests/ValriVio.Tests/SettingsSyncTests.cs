@@ -40,7 +40,7 @@ public class SettingsSyncTests
     static string Field(DeviceSession d, string label) => Regex.Match(d.Screen, label + "\"\\s*\\[\\d+\\] Entry text=\"([^\"]*)\"").Groups[1].Value;
 
     [Fact]
-    public void Job33_Settings_ShowsVersionDomainCounts()
+    public void Settings_ShowsVersionDomainCounts()
     {
         using var d = SignedIn();
         Do(d, "tap 24002", "tap icon f019", ToSettings);
@@ -49,7 +49,7 @@ public class SettingsSyncTests
     }
 
     [Fact]
-    public void Job34_SyncNow_FailsOffline_CancelCloses_TryAgainSyncs()
+    public void SyncNow_FailsOffline_CancelCloses_TryAgainSyncs()
     {
         using var d = SignedIn();
         Do(d, FlagOffline, ToSettings, "tap Sync now");
@@ -64,7 +64,7 @@ public class SettingsSyncTests
     }
 
     [Fact]
-    public void Job35_WifiOnly_StoredAndRespected()
+    public void WifiOnly_StoredAndRespected()
     {
         using var d = SignedIn();
         Do(d, "tap menu", "tap Settings");
@@ -77,7 +77,7 @@ public class SettingsSyncTests
     }
 
     [Fact]
-    public void Job36_ClearCache_AsksThenRemovesFiles()
+    public void ClearCache_AsksThenRemovesFiles()
     {
         using var d = SignedIn();
         Do(d, "tap 24002", "tap icon f019", ToSettings, "tap Clear downloaded files", "answer Cancel");
@@ -89,7 +89,7 @@ public class SettingsSyncTests
     }
 
     [Fact]
-    public void Job37_LogOut_OffersUploadSyncFirst_ThenClearsSignIn()
+    public void LogOut_OffersUploadSyncFirst_ThenClearsSignIn()
     {
         using var d = SignedIn();
         Do(d, "tap 24002", "tap icon f07c", "network off", "tap icon f142", "tap Delete", "answer Delete", ToSettings, "tap Log out");
@@ -101,7 +101,7 @@ public class SettingsSyncTests
     }
 
     [Fact]
-    public void Job2_WorkSyncsWithNotification_LogOutCancelsIt()
+    public void WorkSyncsWithNotification_LogOutCancelsIt()
     {
         using var d = SignedIn();
         Do(d, FlagOffline, "background", "network wifi");
@@ -113,7 +113,7 @@ public class SettingsSyncTests
     }
 
     [Fact]
-    public void Job3_AutoSync_OnResumeAndOnStart()
+    public void AutoSync_OnResumeAndOnStart()
     {
         using var d = SignedIn();
         Do(d, "tap 24001", "tap up", FlagOffline, "background", "network wifi");
@@ -127,7 +127,7 @@ public class SettingsSyncTests
     }
 
     [Fact]
-    public void Job4_DailyRecheck_LicenceRefused_SignsOut()
+    public void DailyRecheck_LicenceRefused_SignsOut()
     {
         using var d = SignedIn();
         var prefs = Prefs(d);

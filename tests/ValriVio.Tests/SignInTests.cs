@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ValriVio.Tests
 {
-    /// <summary>The sign-in path (jobs 9 and 10) and its rules, through the app as joined, as a user meets them.</summary>
+    /// <summary>The sign-in path and its rules, through the app as joined, as a user meets them.</summary>
     public class SignInTests
     {
         [Fact]
