@@ -7,7 +7,7 @@ namespace ValriVio.Core.Models.Enums
     public static class StoreAppExtensions
     {
         /// <summary>
-        /// Any StoreApp value other than Word and Excel throws NotSupportedException.
+        /// The product name shown in the store prompt; a value outside StoreApp throws NotSupportedException.
         /// </summary>
         public static string DisplayedName(this StoreApp self)
         {
@@ -15,6 +15,7 @@ namespace ValriVio.Core.Models.Enums
             {
                 StoreApp.Word => "Microsoft Word",
                 StoreApp.Excel => "Microsoft Excel",
+                StoreApp.Office => "Microsoft Office",
                 _ => throw new NotSupportedException()
             };
         }
